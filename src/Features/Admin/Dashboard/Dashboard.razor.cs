@@ -1,0 +1,30 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
+using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
+using ZenmeLin.ApiClient;
+using ZenmeLin.Common.Constants;
+using Telerik.Blazor.Components;
+using Fluxor;
+using Nethereum.Web3;
+
+namespace ZenmeLin.BlazorWasm.Features.Admin.Dashboard
+{
+    /// <summary>
+    /// Admin landing page at /admin.
+    /// </summary>
+    [Route("/admin")]
+    public class Dashboard : ComponentBase
+    {
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            // Sets the page title and meta description for this route.
+            __builder.OpenComponent<PinguApps.BlazorComponents.Controls.PageMetaData>(0);
+            __builder.AddAttribute(1, "Title", "Admin dashboard");
+            __builder.AddAttribute(2, "Description", "The admin dashboard.");
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(3, "\n\n");
+            __builder.AddMarkupContent(4, "<h1>Dashboard</h1>");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Models;
+
+/// <summary>
+/// Unit in which a domain renewal length is given.
+/// </summary>
+public enum RenewDomainDurationType
+{
+    Days,
+    Years
+}

@@ -1,0 +1,1 @@
+namespace ZenmeLin.BlazorWasm.Features.Frontend { }

@@ -11,6 +11,7 @@ using ZenmeLin.Web3Lib.Handlers;
 using Fluxor;
 using Microsoft.JSInterop;
 using Nethereum.Signer;
+using WalletActions = ZenmeLin.BlazorWasm.Features.Stores.WalletActions;
 
 namespace ZenmeLin.BlazorWasm.Handlers;
 

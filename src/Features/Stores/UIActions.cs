@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using ZenmeLin.Common.Models.Database;
 using Telerik.Blazor.Components;
 
-namespace ZenmeLin.BlazorWasm.Features.Stores;
+namespace ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 
-public class UIActions
-{
     /// <param name="ThemeColor">Values : primary, secondary, dark, inverted, tertiary, success, warning, error, info or radial-gradient value </param>
     /// <param name="Text">The text message to display in the notification window.</param>
     /// <param name="Icon">The icon displayed in the notification window. The value must be a valid TelerikFontIcon or a SvgIcon instance.</param>
@@ -42,4 +40,3 @@ public class UIActions
     /// </summary>
     public record AddContents(List<Content> Contents);
     public record Confetti();
-}

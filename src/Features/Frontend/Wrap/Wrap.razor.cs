@@ -9,6 +9,9 @@ using Fluxor;
 using Fluxor.Blazor.Web.Components;
 using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;
+using WalletActions = ZenmeLin.BlazorWasm.Features.Stores.WalletActions;
+using UIActions = ZenmeLin.BlazorWasm.Features.Stores.UIActions;
+using DomainsActions = ZenmeLin.BlazorWasm.Features.Frontend.Stores.DomainsActions;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Wrap
 {

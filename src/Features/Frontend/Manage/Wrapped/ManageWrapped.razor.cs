@@ -17,6 +17,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Nethereum.Hex.HexTypes;
 using Nethereum.Web3;
+using WalletActions = ZenmeLin.BlazorWasm.Features.Stores.WalletActions;
+using UIActions = ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
 {

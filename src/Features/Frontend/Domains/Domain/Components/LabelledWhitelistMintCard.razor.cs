@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Components.Web;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using WalletActions = ZenmeLin.BlazorWasm.Features.Stores.WalletActions;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
 {

@@ -1,22 +1,37 @@
 extern alias ApiServer;
+using Blazor_Web3Modal;
 using Bunit;
+using Fluxor;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.FileProviders;
 using ZenmeLin.BlazorWasm;
+using ZenmeLin.BlazorWasm.Features.Stores;
+using ZenmeLin.Common.Enums;
 
 namespace ZenmeLin.Tests;
 
-/// <summary>The API and chain stand-in, running in process.</summary>
+/// <summary>The API and chain stand-in, running in process; each test class gets its own, seeded afresh.</summary>
 public sealed class ApiFactory : WebApplicationFactory<ApiServer::Program>;
 
+/// <summary>Private keys of the wallets seeded in stubs/ApiServer/seed.json.</summary>
+public static class TestWallets
+{
+    public const string Admin = "0x584e0e2c5563fc396a97262730293a7f36cdc949110dd9809a90a008b7dd72ba";
+    public const string Alice = "0x1b1009db31d6a2cd6b6cf9e5f42cc6bdb9f3a97d048f2121fa6d219bef87bb18";
+    public const string Bob = "0xcd51fcb0df1d9003d715e6ed4a6db6cd4662af3b062b6cc66e8fc6422d1400c5";
+}
+
 /// <summary>
-/// Renders the app's components with the app's own registrations, the API clients talking to the stand-in.
+/// Renders the app's components with the app's own registrations, the API clients and the wallet talking to the
+/// stand-in.
 /// </summary>
 public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
 {
+    protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
     protected AppTestContext(ApiFactory api)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -25,6 +40,26 @@ public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
         Services.AddSingleton(api.CreateClient());
         Services.AddSingleton<IWebAssemblyHostEnvironment, TestHostEnvironment>();
         Services.AddAppServices(configuration);
+    }
+
+    protected IState<WalletState> Wallet => Services.GetRequiredService<IState<WalletState>>();
+
+    /// <summary>
+    /// The whole app (store, layouts, router) at that address; with a key, the stand-in wallet holding it is
+    /// connected as the Connect button does, and the sign-in is awaited.
+    /// </summary>
+    protected IRenderedComponent<App> RenderApp(string url = "/", string? signInAs = null, AccessLevel expected = AccessLevel.Default)
+    {
+        if (signInAs != null)
+            JSInterop.Setup<string?>("localStorage.getItem", "standin-wallet-key").SetResult(signInAs);
+        Services.GetRequiredService<NavigationManager>().NavigateTo(url);
+        var app = Render<App>();
+        if (signInAs != null)
+        {
+            app.InvokeAsync(() => Services.GetRequiredService<IWeb3ModalInterop>().OpenModal());
+            app.WaitForAssertion(() => Assert.True(Wallet.Value.AccessLevel.HasFlag(expected)), Wait);
+        }
+        return app;
     }
 
     private sealed class TestHostEnvironment : IWebAssemblyHostEnvironment

@@ -1,7 +1,5 @@
 using Bunit;
-using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
-using ZenmeLin.BlazorWasm;
+using ZenmeLin.Common.Enums;
 
 namespace ZenmeLin.Tests;
 
@@ -10,9 +8,9 @@ public class ShellTests(ApiFactory api) : AppTestContext(api)
     [Fact]
     public void HomeShowsMenuAndFooterCopyrightFromTheApi()
     {
-        var app = Render<App>();
+        var app = RenderApp();
 
-        app.WaitForAssertion(() => Assert.Contains("All rights reserved", app.Markup), TimeSpan.FromSeconds(10));
+        app.WaitForAssertion(() => Assert.Contains("All rights reserved", app.Markup), Wait);
         Assert.Contains("href=\"/domains\"", app.Find("nav").OuterHtml);
         Assert.Contains("Browse Domains", app.Markup);
     }
@@ -20,10 +18,26 @@ public class ShellTests(ApiFactory api) : AppTestContext(api)
     [Fact]
     public void UnknownRouteShowsThe404PageWithItsLinkHome()
     {
-        Services.GetRequiredService<NavigationManager>().NavigateTo("/no-such-page");
-        var app = Render<App>();
+        var app = RenderApp("/no-such-page");
 
         Assert.Contains("Page not found", app.Markup);
         Assert.Contains("Go back to Homepage", app.Markup);
+    }
+
+    [Fact]
+    public void ConnectSignsInWithTheStoredAccessLevelAndDisconnectClearsIt()
+    {
+        var app = RenderApp("/", TestWallets.Admin, AccessLevel.Admin | AccessLevel.SiteAdmin);
+
+        app.WaitForAssertion(() => Assert.Contains("Wallet connected.", app.Markup), Wait);
+        Assert.True(Wallet.Value.Signed);
+        // The admin's reverse record names it in the header.
+        app.WaitForAssertion(() => Assert.Contains("apes.eth", app.Find("nav").TextContent), Wait);
+
+        app.FindAll("button").Single(b => b.TextContent.Contains("Disconnect")).Click();
+
+        app.WaitForAssertion(() => Assert.False(Wallet.Value.Enabled), Wait);
+        Assert.Equal(AccessLevel.None, Wallet.Value.AccessLevel);
+        Assert.Contains("Connect Wallet", app.Find("nav").TextContent);
     }
 }

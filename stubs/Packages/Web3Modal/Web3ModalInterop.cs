@@ -112,6 +112,8 @@ namespace Blazor_Web3Modal
 
         public Task Disconnect()
         {
+            // Already disconnected: no event, so the app's disconnect effects do not call back forever.
+            if (!_connected) return Task.CompletedTask;
             _connected = false;
             AccountChanged?.Invoke(this, new AccountChangedEventArgs());
             NetworkChanged?.Invoke(this, new NetworkChangedEventArgs());

@@ -25,6 +25,12 @@ public partial class Store
     public List<Subdomain> Subdomains { get; set; } = new();
     public List<LabelledWhitelistEntry> LabelledWhitelist { get; set; } = new();
     public List<MaxQuantityWhitelistEntry> MaxQuantityWhitelist { get; set; } = new();
+    /// <summary>
+    /// The allowlist entries each domain's on-chain Merkle root was built from (what the chain holds); the two
+    /// lists above are the owner's stored, possibly changed, lists. The seed's stored lists count as submitted.
+    /// </summary>
+    public List<LabelledWhitelistEntry> FinalLabelledWhitelist { get; set; } = new();
+    public List<MaxQuantityWhitelistEntry> FinalMaxQuantityWhitelist { get; set; } = new();
     public List<LinkedDomain> LinkedDomains { get; set; } = new();
     /// <summary>The ENS registry: every .eth name with its owner (a wrapped one is held by the contract).</summary>
     public List<EnsName> EnsNames { get; set; } = new();
@@ -42,6 +48,9 @@ public partial class Store
         foreach (var d in store.Domains.Where(d => d.TokenId.IsZero)) d.TokenId = LabelHash(d.Label);
         foreach (var s in store.Subdomains.Where(s => s.TokenId is null || s.TokenId.Value.IsZero)) s.TokenId = NameHash(s.FullDomain);
         foreach (var l in store.LinkedDomains.Where(l => l.EnsId.IsZero)) l.EnsId = LabelHash(l.DomainName[..^4]);
+        store.FinalLabelledWhitelist = store.LabelledWhitelist.ToList();
+        store.FinalMaxQuantityWhitelist = store.MaxQuantityWhitelist.ToList();
+        foreach (var d in store.Domains) d.MerkleRoot = store.FinalMerkleRoot(d);
         return store;
     }
 
@@ -69,6 +78,14 @@ public partial class Store
         }
     }
 
+    /// <summary>The root of a domain's finalised allowlist, by its finalised type (zero when it has none).</summary>
+    public string FinalMerkleRoot(DomainRow domain) => Merkle.Root(domain.FinalisedWhitelistType switch
+    {
+        WhitelistType.Labelled => FinalLabelledWhitelist.Where(e => e.TopLevelDomainId == domain.Id).Select(e => Merkle.LabelledLeaf(e.Address, e.Label)),
+        WhitelistType.MaxQuantity => FinalMaxQuantityWhitelist.Where(e => e.TopLevelDomainId == domain.Id).Select(e => Merkle.MaxQuantityLeaf(e.Address)),
+        _ => Enumerable.Empty<byte[]>()
+    }).ToHex(true);
+
     public string? ReverseName(string? address) => ReverseRecords.FirstOrDefault(r => SameAddress(r.Address, address))?.Name;
 
     /// <summary>The primary ENS name of an address, else the shortened address.</summary>
@@ -84,7 +101,7 @@ public partial class Store
 /// <summary>A wrapped domain: the site's row plus what only the chain holds.</summary>
 public class DomainRow : TopLevelDomain
 {
-    /// <summary>Allowlist Merkle root on the registration rules contract (0x hex, 32 bytes; zero when none).</summary>
+    /// <summary>Allowlist Merkle root on the registration rules contract (0x hex, 32 bytes; zero when none); at load, the root of the finalised allowlist.</summary>
     public string MerkleRoot { get; set; } = "0x" + new string('0', 64);
     /// <summary>Mints per allowlisted address for a MaxQuantity allowlist.</summary>
     public int MaxMint { get; set; }

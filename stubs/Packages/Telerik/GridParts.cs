@@ -114,9 +114,10 @@ namespace Telerik.Blazor.Components
     }
 
     /// <summary>Searches the grid's string columns for the typed text.</summary>
-    public class GridSearchBox : ComponentBase
+    public class GridSearchBox : GridPart
     {
-        [CascadingParameter] internal IGrid? Grid { get; set; }
+        /// <summary>Shows the grid's search text again after the grid's state changed.</summary>
+        internal void Refresh() => StateHasChanged();
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -1,2 +1,2 @@
-// AREA-PENDING global using ZenmeLin.BlazorWasm.Features.Admin.FaqManagement.Components;
+global using ZenmeLin.BlazorWasm.Features.Admin.FaqManagement.Components;
 global using ZenmeLin.BlazorWasm.Features.Components;

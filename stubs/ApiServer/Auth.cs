@@ -49,7 +49,8 @@ public static class Auth
             var wallet = ctx.HttpContext.Items[nameof(Wallet)] as Wallet ?? Caller(ctx.HttpContext);
             if (wallet is null) return Api.Fail(NotAuthenticated);
             if (!wallet.AccessLevel.HasFlag(level)) return Api.Fail(NotAuthorised);
-            ctx.HttpContext.Items[nameof(Wallet)] = wallet;
+            // A signed-in (Default) call of an admin who mocks a user is answered as that user (MockUser).
+            ctx.HttpContext.Items[nameof(Wallet)] = level == AccessLevel.Default ? ctx.HttpContext.RequestServices.GetRequiredService<Store>().Mocked(wallet) : wallet;
             return await next(ctx);
         });
 }

@@ -308,6 +308,7 @@ public class ContentManagement : FluxorComponent
                 {
                     await RefreshGrid();
                     _dispatcher.Dispatch(new Notify("success", $"Pasted content."));
+                    _dispatcher.Dispatch(new AddContent(content.Key, content));
                 }
                 else
                     _dispatcher.Dispatch(new Notify("error", $"Error pasting content: {result.ErrorMessage}"));
@@ -329,6 +330,7 @@ public class ContentManagement : FluxorComponent
                 {
                     await RefreshGrid();
                     _dispatcher.Dispatch(new Notify("success", $"Pasted contents."));
+                    _dispatcher.Dispatch(new AddContents(contents));
                 }
                 else
                     _dispatcher.Dispatch(new Notify("error", $"Error pasting contents: {result.ErrorMessage}"));
@@ -339,7 +341,7 @@ public class ContentManagement : FluxorComponent
         {
 
         }
-        _dispatcher.Dispatch(new Notify("warning", $"Unable to parst Content(s)."));
+        _dispatcher.Dispatch(new Notify("warning", $"Unable to parse Content(s)."));
     }
 
     /// <summary>

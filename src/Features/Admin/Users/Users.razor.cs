@@ -51,7 +51,7 @@ public partial class Users
         }
         else
         {
-            _dispatcher.Dispatch(new Notify("error", $"Error getting contents: {apiReturn.ErrorMessage}", null, true, true, 15000));
+            _dispatcher.Dispatch(new Notify("error", $"Error getting wallets: {apiReturn.ErrorMessage}", null, true, true, 15000));
         }
     }
 

@@ -51,6 +51,8 @@ public class CreateContentWindowHost : ComponentBase
         if (result.Success)
         {
             _dispatcher.Dispatch(new Notify("success", $"Content added."));
+            // Pages showing this key read it from the UI store's content cache.
+            _dispatcher.Dispatch(new AddContent(Content.Key, Content));
             // Closes the window only on success; on failure it stays open with the user's input
             // for another try.
             ModifyContentWindowRef.HideWindow();

@@ -50,6 +50,8 @@ public class EditContentWindowHost : ComponentBase
         if (result.Success)
         {
             _dispatcher.Dispatch(new Notify("success", $"Content modified."));
+            // Pages showing this key read it from the UI store's content cache.
+            _dispatcher.Dispatch(new AddContent(Content.Key, Content));
             // The window closes only after a successful update, so a failed save keeps the user's
             // changes on screen.
             ModifyContentWindowRef.HideWindow();

@@ -15,7 +15,7 @@ public class ModifyAccessLevelsModel
         OperatorAccessLevel = operatorAccessLevel;
         // Preselects every non-None flag already set on the wallet, so an unchanged submit has no
         // changes.
-        AccessLevels = new List<AccessLevel>(Enum.GetValues<AccessLevel>().Where(x => x != AccessLevel.None && accessLevelToModify.HasFlag(x))); //Preselect the access levels the wallet already has
+        AccessLevels = new List<AccessLevel>(Enum.GetValues<AccessLevel>().Distinct().Where(x => x != AccessLevel.None && accessLevelToModify.HasFlag(x))); //Preselect the access levels the wallet already has
     }
     
     [Required]

@@ -114,9 +114,10 @@ namespace Telerik.Blazor.Components
     }
 
     /// <summary>Searches the grid's string columns for the typed text.</summary>
-    public class GridSearchBox : ComponentBase
+    public class GridSearchBox : GridPart
     {
-        [CascadingParameter] internal IGrid? Grid { get; set; }
+        /// <summary>Drawn again at each read, so a reset state clears the box.</summary>
+        internal void Refresh() => StateHasChanged();
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -124,7 +125,7 @@ namespace Telerik.Blazor.Components
             builder.AddAttribute(1, "type", "search");
             builder.AddAttribute(2, "class", "form-control form-control-sm w-auto");
             builder.AddAttribute(3, "placeholder", "Search...");
-            builder.AddAttribute(4, "value", Grid?.SearchText);
+            builder.AddAttribute(4, "value", Grid?.SearchText ?? "");
             builder.AddAttribute(5, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 e => Grid?.SearchAsync(e.Value?.ToString() ?? "") ?? Task.CompletedTask));
             builder.CloseElement();

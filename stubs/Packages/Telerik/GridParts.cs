@@ -116,7 +116,7 @@ namespace Telerik.Blazor.Components
     /// <summary>Searches the grid's string columns for the typed text.</summary>
     public class GridSearchBox : GridPart
     {
-        /// <summary>Shows the grid's search text again after the grid's state changed.</summary>
+        /// <summary>Drawn again at each read, so a reset state clears the box.</summary>
         internal void Refresh() => StateHasChanged();
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -125,7 +125,7 @@ namespace Telerik.Blazor.Components
             builder.AddAttribute(1, "type", "search");
             builder.AddAttribute(2, "class", "form-control form-control-sm w-auto");
             builder.AddAttribute(3, "placeholder", "Search...");
-            builder.AddAttribute(4, "value", Grid?.SearchText);
+            builder.AddAttribute(4, "value", Grid?.SearchText ?? "");
             builder.AddAttribute(5, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 e => Grid?.SearchAsync(e.Value?.ToString() ?? "") ?? Task.CompletedTask));
             builder.CloseElement();

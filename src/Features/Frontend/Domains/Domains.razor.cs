@@ -18,7 +18,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Telerik.Blazor.Components;
 using Telerik.Blazor;
-using ZenmeLin.BlazorWasm.Features.Frontend.Pages;
 using ZenmeLin.ApiClient;
 using ZenmeLin.Common.Models.Api;
 

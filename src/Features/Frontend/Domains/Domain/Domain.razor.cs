@@ -112,7 +112,7 @@ public partial class Domain
                 _dispatcher.Dispatch(new Notify(
                     "warning",
                     "There was an issue loading details for the domain",
-                    KeepOpenForMilliSec: 15000));
+                    CloseAfter: 15000));
             }
             else
             {
@@ -135,7 +135,7 @@ public partial class Domain
             _dispatcher.Dispatch(new Notify(
                 "error",
                 $"There was an issue loading details for the domain: {result.ErrorMessage}",
-                KeepOpenForMilliSec: 15000));
+                CloseAfter: 15000));
         }
     }
 
@@ -152,7 +152,7 @@ public partial class Domain
                 new Notify(
                     "error",
                     $"There was an issue loading registration rules for the domain: {result.ErrorMessage}",
-                    KeepOpenForMilliSec: 15000));
+                    CloseAfter: 15000));
         }
     }
 
@@ -199,7 +199,7 @@ public partial class Domain
             _dispatcher.Dispatch(new Notify(
                 "error",
                 $"There was an issue retrieving subdomains for this domain: {result.ErrorMessage}",
-                KeepOpenForMilliSec: 15000)
+                CloseAfter: 15000)
             );
         }
     }
@@ -221,7 +221,7 @@ public partial class Domain
 
         if (ensResult.Success)
         {
-            return pagedSubdomains.Results.ConvertAll(x => new SubdomainExt(x, ensResult.Result[x.Owner ?? "NAN"], ensResult.Result[x.RedirectAddress]));
+            return pagedSubdomains.Results.ConvertAll(x => new SubdomainExt(x, ensResult.Result.GetValueOrDefault(x.Owner ?? "NAN"), ensResult.Result.GetValueOrDefault(x.RedirectAddress ?? "NAN")));
         }
         else
         {

@@ -43,7 +43,7 @@ public class DefaultMintCard : FluxorComponent
         if (TokenInfo.Price == 0 && !String.Equals(_walletState.Value.SelectedAccount, TokenInfo.Owner, StringComparison.OrdinalIgnoreCase))
         {
             builder.OpenComponent<ContentSkeleton>(0);
-            builder.AddAttribute(1, "Key", nameof(DomainViewNotForSale));
+            builder.AddAttribute(1, "Key", "DomainViewNotForSale");
             builder.AddAttribute(2, "Class", "mx-auto");
             builder.AddAttribute(3, "Width", "66%");
             builder.CloseComponent();

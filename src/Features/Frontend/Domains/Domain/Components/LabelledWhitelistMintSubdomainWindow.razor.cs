@@ -365,7 +365,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 }
                 else
                 {
-                    _dispatcher.Dispatch(new Notify("error", "There was an error getting the mint price: " + response.ErrorMessage, AutoCloseDurationMilliseconds: 15000));
+                    _dispatcher.Dispatch(new Notify("error", "There was an error getting the mint price: " + response.ErrorMessage, CloseAfter: 15000));
                     // If the price cannot be fetched, the window closes, so the form is never
                     // shown with a null price.
                     Visible = false;
@@ -386,7 +386,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 // minting needs the proofs.
                 if(!response.ErrorMessage.Contains("There is no whitelist entry for that address") || !suppressErrorForNotOnWhitelist)
                 {
-                    _dispatcher.Dispatch(new Notify("error", "There was an error getting the whitelist proofs: " + response.ErrorMessage, AutoCloseDurationMilliseconds: 15000));
+                    _dispatcher.Dispatch(new Notify("error", "There was an error getting the whitelist proofs: " + response.ErrorMessage, CloseAfter: 15000));
                 }
                 Visible = false;
             }
@@ -416,7 +416,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             {
                 // A rejected or failed wallet request leaves the form in place, so the user can
                 // retry without reloading the price or proofs.
-                _dispatcher.Dispatch(new Notify("warning", "There was an error registering your subdomain: " + response.ErrorMessage, AutoCloseDurationMilliseconds: 15000));
+                _dispatcher.Dispatch(new Notify("warning", "There was an error registering your subdomain: " + response.ErrorMessage, CloseAfter: 15000));
                 TransactionWithUser = false;
                 StateHasChanged();
             }
@@ -443,7 +443,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 if (checkResponse.Result == false)
                 {
                     // Mint was successful
-                    _dispatcher.Dispatch(new Notify("success", "The subdomain has been registered.", AutoCloseDurationMilliseconds: 15000));
+                    _dispatcher.Dispatch(new Notify("success", "The subdomain has been registered.", CloseAfter: 15000));
                     TransactionWithUser = false;
                     MaxChecksExhausted = false;
                     // The state is cleared before the window closes, so the timer is disabled and
@@ -459,7 +459,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             }
             else
             {
-                _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + checkResponse.ErrorMessage, AutoCloseDurationMilliseconds: 15000));
+                _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + checkResponse.ErrorMessage, CloseAfter: 15000));
                 // Clearing the hash disables the timer on the next render and brings the form
                 // back, so a failed status check ends polling rather than retrying.
                 TransactionHash = null;

@@ -157,7 +157,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
         }
         else
         {
-            _dispatcher.Dispatch(new Notify("error", "There was an error getting subdomain details: " + statusResult.ErrorMessage, Duration: 15 * 1000));
+            _dispatcher.Dispatch(new Notify("error", "There was an error getting subdomain details: " + statusResult.ErrorMessage, CloseAfter: 15 * 1000));
 
             // Without an availability result, the form can't decide what to show, so the window
             // closes.
@@ -190,7 +190,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
         }
         else
         {
-            _dispatcher.Dispatch(new Notify("warning", "There was an error registering your subdomain: " + result.ErrorMessage, Duration: 15 * 1000));
+            _dispatcher.Dispatch(new Notify("warning", "There was an error registering your subdomain: " + result.ErrorMessage, CloseAfter: 15 * 1000));
             TransactionWithUser = false;
             StateHasChanged();
         }
@@ -222,7 +222,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
             // changes and the next tick checks again.
             if(statusResult.Result == false) //No longer available
             {
-                _dispatcher.Dispatch(new Notify("success", "The subdomain has been registered.", Duration: 15 * 1000));
+                _dispatcher.Dispatch(new Notify("success", "The subdomain has been registered.", CloseAfter: 15 * 1000));
             
                 TransactionWithUser = false;
                 MaxChecksExhausted = false;
@@ -246,7 +246,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
         }
         else
         {
-            _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + statusResult.ErrorMessage, Duration: 15 * 1000));
+            _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + statusResult.ErrorMessage, CloseAfter: 15 * 1000));
             // Clearing the hash disables the timer, so a failed status check stops polling instead
             // of retrying.
             TransactionHash = null;

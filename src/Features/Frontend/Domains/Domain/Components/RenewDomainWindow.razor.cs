@@ -20,7 +20,7 @@ using System.Linq.Expressions;
 using System.Numerics;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using static ZenmeLin.BlazorWasm.Features.Stores.UIActions;
+using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components;
 
@@ -373,7 +373,7 @@ public class RenewDomainWindow : ComponentBase
         }
         else
         {
-            _dispatcher.Dispatch(new Notify(NotificationType: "warning", Message: $"There was an error getting domain renewal details: {getMinDurationResult.ErrorMessage}"));
+            _dispatcher.Dispatch(new Notify(ThemeColor: "warning", Text: $"There was an error getting domain renewal details: {getMinDurationResult.ErrorMessage}"));
 
             // Loading is left true here. Show resets it on the next open.
             Visible = false;
@@ -423,7 +423,7 @@ public class RenewDomainWindow : ComponentBase
         }
         else
         {
-            _dispatcher.Dispatch(new Notify(NotificationType: "warning", Message: $"Error checking for cost: {calculateResult.ErrorMessage}"));
+            _dispatcher.Dispatch(new Notify(ThemeColor: "warning", Text: $"Error checking for cost: {calculateResult.ErrorMessage}"));
         }
 
         // Mark complete
@@ -455,7 +455,7 @@ public class RenewDomainWindow : ComponentBase
         }
         else
         {
-            _dispatcher.Dispatch(new Notify(NotificationType: "warning", Message: $"There was an error renewing the domain: {renewResult.ErrorMessage}"));
+            _dispatcher.Dispatch(new Notify(ThemeColor: "warning", Text: $"There was an error renewing the domain: {renewResult.ErrorMessage}"));
 
             TransactionWithUser = false;
             StateHasChanged();
@@ -488,7 +488,7 @@ public class RenewDomainWindow : ComponentBase
                 if (result != null && result.Expiry > TokenInfo.Expiry)
                 {
                     // We have a new expiry! Closing...
-                    _dispatcher.Dispatch(new Notify(NotificationType: "success", Message: $"The domain has been extended."));
+                    _dispatcher.Dispatch(new Notify(ThemeColor: "success", Text: $"The domain has been extended."));
 
                     // Mark transaction done.
                     TransactionWithUser = false;
@@ -509,7 +509,7 @@ public class RenewDomainWindow : ComponentBase
         }
         else
         {
-            _dispatcher.Dispatch(new Notify(NotificationType: "error", Message: $"There was an error checking the status of your transaction: {getInfoResult.ErrorMessage}"));
+            _dispatcher.Dispatch(new Notify(ThemeColor: "error", Text: $"There was an error checking the status of your transaction: {getInfoResult.ErrorMessage}"));
 
             // Clearing the hash disables the timer and returns to the form with Cost still set, so
             // the user can retry or change the duration.

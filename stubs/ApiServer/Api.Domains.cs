@@ -13,7 +13,8 @@ public static class DomainsApi
     {
         var api = app.MapApi("Public");
         api.MapPost("/GetPagedTopLevelDomains", (Call c) => Api.Ok(c.Store.Domains.Where(d => !d.Withdrawn).Cast<TopLevelDomain>().ToPage(c.Arg<PageRequest>("request"))));
-        api.MapPost("/GetTokenInfos", (Call c, EthChainConfig config) => Api.Ok(c.Store.Domains.Where(d => c.Arg<List<BigInteger>>("tokenIds")?.Contains(d.TokenId) == true).Select(d => c.Store.TokenInfoOf(d, config.ContractAddress)).ToList()));
+        api.MapPost("/GetTokenInfos", (Call c, EthChainConfig config) => Api.Ok((c.Arg<List<BigInteger>>("tokenIds") ?? new()).Distinct()
+            .Select(c.Store.FindByTokenId).OfType<DomainRow>().Select(d => c.Store.TokenInfoOf(d, config.ContractAddress)).ToList()));
         api.MapPost("/GetDomainsRegistrationRules", (Call c) => Api.Ok(c.Store.DomainByTokenId(c.Arg<BigInteger>("tokenId")).RegistrationRules));
         api.MapPost("/GetPagedSubdomainsForTopLevelDomain", (Call c) =>
         {

@@ -12,15 +12,17 @@ public partial class Store
     /// <summary>The shortest ENS registration or renewal, in days.</summary>
     public const int EnsMinDurationInDays = 28;
 
-    /// <summary>Withdrawable primary sales funds in wei, by owner address; subdomain mints credit the domain's owner.</summary>
-    public Dictionary<string, BigInteger> PrimarySalesFunds { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+    /// <summary>Primary sale funds in wei that the main contract holds for each domain owner (address → wei); mints credit them.</summary>
+    public Dictionary<string, BigInteger> OwnerFunds { get; set; } = new();
     /// <summary>Allowlist mints each address has made on a max-quantity domain (the contract's count against MaxMint).</summary>
     public List<WhitelistMintCount> WhitelistMints { get; set; } = new();
 
     public static BigInteger Wei(decimal ether) => UnitConversion.Convert.ToWei(ether);
 
     public DomainRow DomainById(int id) => Domains.FirstOrDefault(d => d.Id == id) ?? throw new InvalidOperationException($"There is no domain {id}");
-    public DomainRow DomainByTokenId(BigInteger tokenId) => Domains.FirstOrDefault(d => d.TokenId == tokenId) ?? throw new InvalidOperationException($"There is no domain with token id {tokenId}");
+    /// <summary>The domain row of a token (a wrapped row before an earlier, withdrawn one).</summary>
+    public DomainRow? FindByTokenId(BigInteger tokenId) => Domains.Where(d => d.TokenId == tokenId).OrderBy(d => d.Withdrawn).FirstOrDefault();
+    public DomainRow DomainByTokenId(BigInteger tokenId) => FindByTokenId(tokenId) ?? throw new InvalidOperationException($"There is no domain with token id {tokenId}");
     public EnsName? EnsNameOf(string label) => EnsNames.FirstOrDefault(e => e.Name.Equals(label + ".eth", StringComparison.OrdinalIgnoreCase));
     public bool SubdomainTaken(string fullName) => Subdomains.Any(s => s.FullDomain.Equals(fullName, StringComparison.OrdinalIgnoreCase));
 
@@ -43,7 +45,8 @@ public partial class Store
         var fullName = $"{label}.{d.Label}.eth";
         Subdomains.Add(new Subdomain { Id = NextId(Subdomains), Label = label, FullDomain = fullName, TokenId = NameHash(fullName), Owner = Utils.ToChecksumAddress(owner), TopLevelDomainId = d.Id, Created = DateTime.UtcNow, Updated = DateTime.UtcNow });
         d.SubdomainsCount++;
-        PrimarySalesFunds[d.Owner] = PrimarySalesFunds.GetValueOrDefault(d.Owner) + paid;
+        var key = OwnerFunds.Keys.FirstOrDefault(k => SameAddress(k, d.Owner)) ?? d.Owner;
+        OwnerFunds[key] = OwnerFunds.GetValueOrDefault(key) + paid;
     }
 }
 

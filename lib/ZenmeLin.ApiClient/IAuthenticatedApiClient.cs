@@ -12,6 +12,8 @@ public interface IAuthenticatedApiClient
 {
     /// <summary>Answers how many entries were added (duplicates are skipped).</summary>
     Task<ApiResult<int>> AddBulkLabelledWhitelistEntries(int topLevelDomainId, List<LabelledWhitelistEntry> entries);
+    /// <summary>Answers how many entries were added (duplicates are skipped).</summary>
+    Task<ApiResult<int>> AddBulkMaxQuantityWhitelistEntries(int topLevelDomainId, List<MaxQuantityWhitelistEntry> entries);
     /// <summary>Answers the new entry's id, 0 when it is a duplicate.</summary>
     Task<ApiResult<int>> AddLabelledWhitelistEntry(LabelledWhitelistEntry entry);
     /// <summary>Answers the new entry's id, 0 when it is a duplicate.</summary>
@@ -81,6 +83,7 @@ public interface IAuthenticatedApiClient
 public class AuthenticatedApiClient(HttpClient http, ApiCredentials credentials) : ApiClientBase(http, credentials, "Authenticated"), IAuthenticatedApiClient
 {
     public Task<ApiResult<int>> AddBulkLabelledWhitelistEntries(int topLevelDomainId, List<LabelledWhitelistEntry> entries) => Post<int>(new { topLevelDomainId, entries });
+    public Task<ApiResult<int>> AddBulkMaxQuantityWhitelistEntries(int topLevelDomainId, List<MaxQuantityWhitelistEntry> entries) => Post<int>(new { topLevelDomainId, entries });
     public Task<ApiResult<int>> AddLabelledWhitelistEntry(LabelledWhitelistEntry entry) => Post<int>(new { entry });
     public Task<ApiResult<int>> AddMaxQuantityWhitelistEntry(MaxQuantityWhitelistEntry entry) => Post<int>(new { entry });
     public Task<ApiResult<BigInteger>> CalculateEnsRentPrice(string domain, int totalDays) => Post<BigInteger>(new { domain, totalDays });

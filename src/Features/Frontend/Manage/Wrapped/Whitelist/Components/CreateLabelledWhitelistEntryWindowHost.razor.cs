@@ -6,9 +6,7 @@ using ZenmeLin.Common.Models.Database;
 using Fluxor;
 using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 using ZenmeLin.ApiClient;
-using ZenmeLin.BlazorWasm.Services;
 using ZenmeLin.Web3Lib;
-using ZenmeLin.BlazorWasm.Features.Stores.WrappedTokenInfoStore;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Components
 {

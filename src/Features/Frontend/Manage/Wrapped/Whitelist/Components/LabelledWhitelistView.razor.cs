@@ -11,7 +11,6 @@ using ZenmeLin.Common.Models.Database;
 using Blazor.Web3Modal;
 using ZenmeLin.BlazorWasm.Features.Components;
 using ZenmeLin.BlazorWasm.Features.Frontend.Components;
-using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Components.Popups;
 using ZenmeLin.Common.Models.Interfaces;
 using ZenmeLin.Web3Lib;
 using Fluxor;

@@ -270,7 +270,7 @@ public class UploadLabelledWhitelistWindow : ComponentBase
             TransactionWithUser = true;
             StateHasChanged();
 
-            var transactionResult = await _transactionHandler.UpdateMintPriceMaxMintAndMerkleRoot(Domain.TokenId, UploadLabelledWhitelistModel.Price, merkleRootResult.Result.HexToByteArray());
+            var transactionResult = await _transactionHandler.UpdateMintPriceMaxMintAndMerkleRoot(Domain.TokenId, UploadLabelledWhitelistModel.Price, merkleRootResult.Result.HexToByteArray(), 1);
 
             if (transactionResult.Success)
             {
@@ -279,7 +279,7 @@ public class UploadLabelledWhitelistWindow : ComponentBase
             }
             else
             {
-                _dispatcher.Dispatch(new Notify("error", $"Error submitting transaction: {merkleRootResult.ErrorMessage}"));
+                _dispatcher.Dispatch(new Notify("error", $"Error submitting transaction: {transactionResult.ErrorMessage}"));
             }
         }
         else

@@ -7,7 +7,6 @@ using System.Text.Json;
 using Blazor.Analytics;
 using ZenmeLin.ApiClient;
 using ZenmeLin.BlazorWasm.Features.Components;
-using ZenmeLin.BlazorWasm.Features.Frontend.Domain.Single.Models;
 using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Models;
 using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 using ZenmeLin.BlazorWasm.Handlers;
@@ -329,7 +328,7 @@ public class UploadMaxQuantityWhitelistWindow : ComponentBase
             }
             else
             {
-                _dispatcher.Dispatch(new Notify("error", "Error submitting transaction: " + merkleRootResult.ErrorMessage));
+                _dispatcher.Dispatch(new Notify("error", "Error submitting transaction: " + whitelistUploadResult.ErrorMessage));
             }
         }
         else

@@ -147,7 +147,7 @@ public class WhitelistTypeSelection : ComponentBase
 		{
 			// Failures only raise a notification lasting 15000 ms; the whitelist type stays unset
 			// so the owner can choose again.
-			_dispatcher.Dispatch(new Notify("error", "There was an issue setting your whitelist type: " + result.ErrorMessage, duration:15000));
+			_dispatcher.Dispatch(new Notify("error", "There was an issue setting your whitelist type: " + result.ErrorMessage, CloseAfter: 15000));
 		}
 		
 		// Runs after RefreshDomain completes, so the loader covers the parent's reload too.
@@ -170,7 +170,7 @@ public class WhitelistTypeSelection : ComponentBase
 		}
 		else
 		{
-			_dispatcher.Dispatch(new Notify("error", "There was an issue setting your whitelist type: " + result.ErrorMessage, duration:15000));
+			_dispatcher.Dispatch(new Notify("error", "There was an issue setting your whitelist type: " + result.ErrorMessage, CloseAfter: 15000));
 		}
 		
 		Loading = false;

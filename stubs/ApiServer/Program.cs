@@ -16,6 +16,8 @@ app.MapPublicApi();
 app.MapAuthenticatedApi();
 app.MapAdminUsersApi();
 app.MapAdminContentApi();
+app.MapAllowlistApi();
+app.MapSharedDomainApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

@@ -318,6 +318,7 @@ public class UploadLabelledWhitelistWindow : ComponentBase
                 // Clearing the hash disables the timer on the next render, so no further checks
                 // run after success.
                 TransactionHash = null;
+                Domain.FinalisedWhitelistType = Domain.WhitelistType;
                 _analytics.TrackEvent("WhitelistUploaded", new { Domain.Label });
                 _dispatcher.Dispatch(new Confetti());
                 // The parent is notified before the window hides, so it can refresh its data.

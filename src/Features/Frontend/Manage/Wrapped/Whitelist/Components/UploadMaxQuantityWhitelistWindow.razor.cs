@@ -366,6 +366,7 @@ public class UploadMaxQuantityWhitelistWindow : ComponentBase
                 _dispatcher.Dispatch(new Notify("success", "The whitelist has been successfully uploaded!"));
                 TransactionWithUser = false;
                 TransactionHash = null;
+                Domain.FinalisedWhitelistType = Domain.WhitelistType;
                     
                 _analytics.TrackEvent("WhitelistUploaded", new
                 {

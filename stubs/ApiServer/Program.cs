@@ -17,6 +17,7 @@ app.MapAuthenticatedApi();
 app.MapAdminUsersApi();
 app.MapAdminContentApi();
 app.MapDomainsApi();
+app.MapAllowlistApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

@@ -209,7 +209,7 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
 
         app.WaitForAssertion(() => Assert.Contains("All of your whitelist spots have been consumed.", app.Markup), Poll);
         Assert.Equal(BobAddress, Store.Subdomains.Single(s => s.FullDomain == "bob.vitalikfans.eth").Owner);
-        Assert.True(app.Find("#domain-select option[value=bob]").HasAttribute("disabled"));
+        app.WaitForAssertion(() => Assert.True(app.Find("#domain-select option[value=bob]").HasAttribute("disabled")), Wait);
     }
 
     [Fact]

@@ -16,6 +16,8 @@ app.MapPublicApi();
 app.MapAuthenticatedApi();
 app.MapAdminUsersApi();
 app.MapAdminContentApi();
+app.MapManageApi();
+app.MapSharedTokenInfoApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

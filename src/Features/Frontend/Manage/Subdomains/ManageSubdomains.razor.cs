@@ -91,6 +91,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Subdomains
             {
                 ReversedAddress = string.Empty;
             }
+            StateHasChanged();
         }
 
         private List<SubdomainExt> Subdomains { get; set; } = new List<SubdomainExt>();
@@ -136,9 +137,9 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Subdomains
                 var prettyNames = response.Result.PrettyNames;
                 var images = response.Result.ImageUris;
 
-                // Owners that are null are looked up under the "NAN" key; every key must be
+                // Null owners and redirects are looked up under the "NAN" key; every key must be
                 // present in the response or the indexer throws.
-                return subdomains.ConvertAll(x => new SubdomainExt(x, prettyNames[x.Owner ?? "NAN"], prettyNames[x.RedirectAddress], images[x.FullDomain]));
+                return subdomains.ConvertAll(x => new SubdomainExt(x, prettyNames[x.Owner ?? "NAN"], prettyNames[x.RedirectAddress ?? "NAN"], images[x.FullDomain]));
             }
             else
             {

@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using ZenmeLin.BlazorWasm;
-using ZenmeLin.BlazorWasm.Shared;
-using ZenmeLin.BlazorWasm.Features.MainLayouts;
 using PinguApps.BlazorComponents.Controls;
 using Telerik.Blazor.Components;
 using Fluxor.Blazor.Web.Components;

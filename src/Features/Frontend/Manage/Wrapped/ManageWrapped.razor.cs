@@ -178,6 +178,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
                     foreach (var domain in Domains)
                     {
                         content.OpenElement(70, "div");
+                        content.SetKey(domain);
                         content.AddAttribute(71, "class", "grid-item w-fit-content mb-4");
                         content.OpenComponent<TelerikCard>(72);
                         content.AddAttribute(73, "Class", "d-inline-block");
@@ -428,7 +429,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             {
                 _dispatcher.Dispatch(new UIActions.Notify("error", $"Encountered an error checking your transaction result: {result.ErrorMessage}", default(string), true, true, 15000));
                 // Clearing the hash disables the timer, so one failed balance check stops all
-                // further polling. TransactionPending is not reset here.
+                // further polling; the Withdraw button comes back enabled.
+                TransactionPending = false;
                 TransactionHash = null;
                 StateHasChanged();
             }

@@ -10,7 +10,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Subdomains.Components
     public partial class ManageTable
     {
         [Parameter, EditorRequired]
-        public Models.SubdomainExt Subdomain { get; set; }
+        public Frontend.Models.SubdomainExt Subdomain { get; set; }
 
         [Parameter, EditorRequired]
         public string CurrentReverseRecord { get; set; }

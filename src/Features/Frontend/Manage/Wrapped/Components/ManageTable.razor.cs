@@ -1,5 +1,4 @@
 using ZenmeLin.ApiClient;
-using ZenmeLin.BlazorWasm.Features.Public.Registrar.Components;
 using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 using ZenmeLin.Common.Models.Api;
 using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Models;

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Actions;
 using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Models;
 using ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Models;
 using ZenmeLin.BlazorWasm.Features.Stores.UIActions;

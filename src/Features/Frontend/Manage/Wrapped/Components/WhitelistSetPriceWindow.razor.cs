@@ -46,9 +46,9 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             MaxChecksExhausted = false;
             TransactionHash = null;
             DomainPriceModel = new DomainPriceModel();
-            if (DomainInfo.Price > 0)
+            if (DomainInfo.WhitelistPrice > 0)
             {
-                DomainPriceModel.MintPrice = Web3.Convert.FromWei(DomainInfo.Price);
+                DomainPriceModel.MintPrice = Web3.Convert.FromWei(DomainInfo.WhitelistPrice);
             }
             EditContext = new EditContext(DomainPriceModel);
             Visible = true;
@@ -72,7 +72,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             }
             else
             {
-                _dispatcher.Dispatch(new Notify(Severity: "warning", Message: $"There was an issue submitting your transaction: {setPriceResult.ErrorMessage}"));
+                _dispatcher.Dispatch(new Notify(ThemeColor: "warning", Text: $"There was an issue submitting your transaction: {setPriceResult.ErrorMessage}"));
             }
 
             // On failure the form is enabled again so the user can retry. On success the hash
@@ -99,7 +99,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                 // first check succeeds at once.
                 if (getPriceResult.Result == Web3.Convert.ToWei(DomainPriceModel.MintPrice))
                 {
-                    _dispatcher.Dispatch(new Notify(Severity: "success", Message: $"The new price of Ξ {DomainPriceModel.MintPrice:0.00##} has been set."));
+                    _dispatcher.Dispatch(new Notify(ThemeColor: "success", Text: $"The new price of Ξ {DomainPriceModel.MintPrice:0.00##} has been set."));
                     _dispatcher.Dispatch(new Confetti());
                     // Updates the shared DomainInfo in place before the parent is notified.
                     DomainInfo.WhitelistPrice = getPriceResult.Result;
@@ -114,7 +114,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             }
             else
             {
-                _dispatcher.Dispatch(new Notify(Severity: "error", Message: $"There was an issue checking your transaction status: {getPriceResult.ErrorMessage}"));
+                _dispatcher.Dispatch(new Notify(ThemeColor: "error", Text: $"There was an issue checking your transaction status: {getPriceResult.ErrorMessage}"));
                 // Clearing the hash disables the timer, so one failed check stops polling and
                 // brings back the form.
                 TransactionHash = null;

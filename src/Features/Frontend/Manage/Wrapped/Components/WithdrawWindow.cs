@@ -248,9 +248,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             {
                 var tokenInfo = tokenInfoResult.Result.SingleOrDefault(x => x.Id == DomainInfo.Id);
                 // Unwrapped means the token's current holder is no longer the wrapper contract.
-                // The comparison is ordinal and case-sensitive, so both addresses need the same
-                // casing or the check never succeeds.
-                if(tokenInfo != null && !string.Equals(tokenInfo.CurrentAddress, _ethChainConfig.ContractAddress))
+                // The comparison ignores case, as checksummed and lowercase addresses differ.
+                if(tokenInfo != null && !string.Equals(tokenInfo.CurrentAddress, _ethChainConfig.ContractAddress, StringComparison.OrdinalIgnoreCase))
                 {
                     _dispatcher.Dispatch(new Notify("success", $"The domain {DomainInfo.Domain}.eth has been unwrapped."));
                     _dispatcher.Dispatch(new Confetti());

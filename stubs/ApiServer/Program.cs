@@ -18,6 +18,7 @@ app.MapAdminUsersApi();
 app.MapAdminContentApi();
 app.MapDomainsApi();
 app.MapAllowlistApi();
+app.MapManageApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

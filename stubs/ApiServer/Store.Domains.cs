@@ -12,8 +12,6 @@ public partial class Store
     /// <summary>The shortest ENS registration or renewal, in days.</summary>
     public const int EnsMinDurationInDays = 28;
 
-    /// <summary>Primary sale funds in wei that the main contract holds for each domain owner (address → wei); mints credit them.</summary>
-    public Dictionary<string, BigInteger> OwnerFunds { get; set; } = new();
     /// <summary>Allowlist mints each address has made on a max-quantity domain (the contract's count against MaxMint).</summary>
     public List<WhitelistMintCount> WhitelistMints { get; set; } = new();
 

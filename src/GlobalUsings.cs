@@ -38,5 +38,5 @@ global using Telerik.Blazor.Components.Card;
 global using System.Text.RegularExpressions;
 global using System.Text.Json.Serialization;
 global using System.ComponentModel;
-// AREA-PENDING global using ZenmeLin.BlazorWasm.Features.Frontend.ClaimSubdomainSelection.ClaimSubdomain.Components;
+global using ZenmeLin.BlazorWasm.Features.Frontend.ClaimSubdomainSelection.ClaimSubdomain.Components;
 global using Majorsoft.Blazor.Components.Timer;

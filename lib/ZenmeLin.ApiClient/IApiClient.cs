@@ -3,6 +3,7 @@ using Telerik.DataSource;
 using ZenmeLin.Common.Models.Api;
 using ZenmeLin.Common.Models.Contract;
 using ZenmeLin.Common.Models.Database;
+using ZenmeLin.Common.Models.NftApi;
 
 namespace ZenmeLin.ApiClient;
 
@@ -21,6 +22,8 @@ public interface IApiClient
     Task<ApiResult<List<Faq>>> GetFaqs();
     /// <summary>label: the bare name, without ".eth".</summary>
     Task<ApiResult<LinkedDomain>> GetLinkedDomainByDomainName(string label);
+    /// <summary>The NFTs the owner holds in those contracts.</summary>
+    Task<ApiResult<List<NftInfo>>> GetNftsForOwner(string owner, List<string> contracts);
     Task<ApiResult<DataSourceResponse<LinkedDomain>>> GetPagedLinkedDomains(DataSourceRequest request, string? search);
     Task<ApiResult<DataSourceResponse<Subdomain>>> GetPagedSubdomainsForTopLevelDomain(DataSourceRequest request, BigInteger tokenId);
     Task<ApiResult<DataSourceResponse<TopLevelDomain>>> GetPagedTopLevelDomains(DataSourceRequest request);
@@ -46,6 +49,7 @@ public class PublicApiClient(HttpClient http, ApiCredentials credentials) : ApiC
     public Task<ApiResult<int>> GetEthTLSMinDurationInDays() => Post<int>(new { });
     public Task<ApiResult<List<Faq>>> GetFaqs() => Post<List<Faq>>(new { });
     public Task<ApiResult<LinkedDomain>> GetLinkedDomainByDomainName(string label) => Post<LinkedDomain>(new { label });
+    public Task<ApiResult<List<NftInfo>>> GetNftsForOwner(string owner, List<string> contracts) => Post<List<NftInfo>>(new { owner, contracts });
     public Task<ApiResult<DataSourceResponse<LinkedDomain>>> GetPagedLinkedDomains(DataSourceRequest request, string? search)
         => Post<DataSourceResponse<LinkedDomain>>(new { request = ToPageRequest(request), search });
     public Task<ApiResult<DataSourceResponse<Subdomain>>> GetPagedSubdomainsForTopLevelDomain(DataSourceRequest request, BigInteger tokenId)

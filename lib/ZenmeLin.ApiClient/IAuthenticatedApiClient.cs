@@ -36,8 +36,12 @@ public interface IAuthenticatedApiClient
     Task<ApiResult<string>> GetDomainOwner(BigInteger tokenId);
     /// <summary>Rules contract address keyed by token id as HexBigInteger.HexValue ("0x" + lowercase hex).</summary>
     Task<ApiResult<Dictionary<string, string>>> GetDomainsRegistrationRules(IEnumerable<BigInteger> tokenIds);
+    /// <summary>The .eth names the caller holds in the ENS registry (not the wrapped ones).</summary>
+    Task<ApiResult<List<DomainInfo>>> GetEnsDomainsForUser();
     /// <summary>The caller's entries on the domain's finalised allowlist.</summary>
     Task<ApiResult<List<LabelledWhitelistEntry>>> GetFinalLabelledWhitelistEntriesForAddressAndDomain(int domainId);
+    /// <summary>The linked domains whose .eth name the caller holds.</summary>
+    Task<ApiResult<List<LinkedDomain>>> GetLinkedDomainsForUser();
     Task<ApiResult<MaxQuantityWhitelistEntryStateForAddressAndDomain>> GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(int domainId, BigInteger tokenId);
     /// <summary>The root on chain (32 bytes).</summary>
     Task<ApiResult<byte[]>> GetMerkleRootForDomain(BigInteger tokenId);
@@ -96,7 +100,9 @@ public class AuthenticatedApiClient(HttpClient http, ApiCredentials credentials)
     public Task<ApiResult<string>> GetDomainController(string domain) => Post<string>(new { domain });
     public Task<ApiResult<string>> GetDomainOwner(BigInteger tokenId) => Post<string>(new { tokenId });
     public Task<ApiResult<Dictionary<string, string>>> GetDomainsRegistrationRules(IEnumerable<BigInteger> tokenIds) => Post<Dictionary<string, string>>(new { tokenIds = tokenIds.ToList() });
+    public Task<ApiResult<List<DomainInfo>>> GetEnsDomainsForUser() => Post<List<DomainInfo>>(new { });
     public Task<ApiResult<List<LabelledWhitelistEntry>>> GetFinalLabelledWhitelistEntriesForAddressAndDomain(int domainId) => Post<List<LabelledWhitelistEntry>>(new { domainId });
+    public Task<ApiResult<List<LinkedDomain>>> GetLinkedDomainsForUser() => Post<List<LinkedDomain>>(new { });
     public Task<ApiResult<MaxQuantityWhitelistEntryStateForAddressAndDomain>> GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(int domainId, BigInteger tokenId)
         => Post<MaxQuantityWhitelistEntryStateForAddressAndDomain>(new { domainId, tokenId });
     public Task<ApiResult<byte[]>> GetMerkleRootForDomain(BigInteger tokenId) => Post<byte[]>(new { tokenId });

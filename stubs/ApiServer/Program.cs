@@ -16,6 +16,7 @@ app.MapPublicApi();
 app.MapAuthenticatedApi();
 app.MapAdminUsersApi();
 app.MapAdminContentApi();
+app.MapWrapLinkApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

@@ -50,7 +50,7 @@ public class WrapDomainModel : IValidatableObject
     public int Royalty { get; set; } = 5;
 
     [MaxLength(512)]
-    public string? DefaultImageUri { get; set; }
+    public string? DefaultImageUri { get; set; } = "";
 
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {

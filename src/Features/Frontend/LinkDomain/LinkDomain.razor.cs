@@ -45,7 +45,9 @@ public partial class LinkDomain : FluxorComponent
 
     private void OnSetSelectedAccount(string selectedAccount)
     {
-        // A new account may not own the selected domain, so all later steps are cleared.
+        // A new account may not own the selected domain, so all later steps are cleared and the
+        // wizard waits for its sign-in.
+        WizardValue = 0;
         SelectedDomain = null;
         ControllerSet = null;
         DomainConfigured = null;
@@ -99,9 +101,9 @@ public partial class LinkDomain : FluxorComponent
 
     private void ReturnToSelectDomain()
     {
-        // DomainConfigured is not cleared here, unlike on an account or chain change.
         SelectedDomain = null;
         ControllerSet  = null;
+        DomainConfigured = null;
         WizardValue    = 1;
     }
 

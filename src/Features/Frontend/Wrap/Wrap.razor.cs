@@ -55,7 +55,9 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Wrap
 
         private void OnSetSelectedAccount(string selectedAccount)
         {
-            // A domain chosen under one account must not carry over to another.
+            // A domain chosen under one account must not carry over to another; the wizard waits
+            // for the new account's sign-in.
+            WizardValue = 0;
             SelectedDomain = null;
         }
 

@@ -92,11 +92,12 @@ public partial class ClaimSubdomain : FluxorComponent
     }
 
     /// <summary>
-    /// Resets the selection and claim without re-evaluating the connect step, since a new account
-    /// leaves enabled, signed and chain unchanged.
+    /// Resets the selection and claim; the connect step is evaluated again when the new account
+    /// signs in.
     /// </summary>
     void OnSetSelectedAccount(string selectedAccount)
     {
+        WizardValue = 0;
         SelectedNft = null;
         SubdomainClaimed = null;
     }

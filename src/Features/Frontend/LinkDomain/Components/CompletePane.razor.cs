@@ -19,7 +19,7 @@ public partial class CompletePane : ComponentBase
         // occurrence is removed, not only the suffix.
         var url = $"{_navigationManager.BaseUri}linked/claim/{DomainInfo.Domain.Replace(".eth", "")}";
         // "%23" is already URL-encoded "#", so it shows as a hashtag.
-        var msg = "I just wrapped my %23ENS domain into SELTETEC Tools... And anyone can go and register subdomains of XXX right away! Go get yours!".Replace("XXX", DomainInfo.Domain);
+        var msg = "I just linked my %23ENS domain to NFT collections on SELTETEC Tools... And their holders can go and claim subdomains of XXX right away! Go get yours!".Replace("XXX", DomainInfo.Domain);
 
         return $"https://twitter.com/intent/tweet?url={url}&via=seltetec_eth&text={msg}";
     }

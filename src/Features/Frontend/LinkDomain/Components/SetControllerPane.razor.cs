@@ -200,7 +200,7 @@ public class SetControllerPane : ComponentBase
 		}
 		else
 		{
-			_dispatcher.Dispatch(new Notify("warning", $"There was an issue sending your approval transaction: {txResult.ErrorMessage}"));
+			_dispatcher.Dispatch(new Notify("warning", $"There was an issue sending your set controller transaction: {txResult.ErrorMessage}"));
 		}
 
 		// This is reset on both paths so the Back and Set Controller buttons are enabled again.

@@ -56,9 +56,9 @@ public class ClaimPane : ComponentBase {
     protected override void OnParametersSet()
     {
         base.OnParametersSet();
-        // A fresh model and EditContext on every parameter set, so any typed prefix and validation
-        // state are discarded whenever the parent re-renders this pane with new or repeated
-        // parameters.
+        if (RegisterSubdomainModel is not null) return;
+        // Built once per mount, so a parent re-render keeps the typed prefix; going back to the NFT
+        // step unmounts this pane, so the next NFT gets a fresh model.
         RegisterSubdomainModel = new RegisterSubdomainModel();
         EditContext = new EditContext(RegisterSubdomainModel);
 

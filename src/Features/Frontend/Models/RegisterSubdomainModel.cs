@@ -2,10 +2,9 @@ using System.ComponentModel.DataAnnotations;
 
 namespace ZenmeLin.BlazorWasm.Features.Frontend.Models;
 
-/// <summary>The label typed for a new subdomain; empty until typed (the forms check its length themselves).</summary>
+/// <summary>The label typed for a new subdomain, without the domain; starts empty (the forms read Prefix.Length).</summary>
 public class RegisterSubdomainModel
 {
-    [MaxLength(ModelLimits.MaxLabelLength)]
-    [RegularExpression("^[a-z0-9-]*$", ErrorMessage = "Use lowercase letters, digits and hyphens only.")]
+    [MaxLength(63), RegularExpression("^[a-z0-9-]+$", ErrorMessage = "Use lowercase letters, digits and hyphens only.")]
     public string Prefix { get; set; } = "";
 }

@@ -1,0 +1,274 @@
+extern alias ApiServer;
+using System.ComponentModel.DataAnnotations;
+using System.Numerics;
+using System.Security.Cryptography;
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using ZenmeLin.BlazorWasm;
+using Nethereum.Contracts;
+using Nethereum.Hex.HexConvertors.Extensions;
+using Nethereum.Signer;
+using ZenmeLin.Common.Enums;
+using ZenmeLin.Common.Models.Contract;
+using ZenmeLin.Web3Lib;
+using ZenmeLin.Web3Lib.Contracts.FunctionMessages;
+using Chain = ApiServer::ApiServer.Chain;
+using Store = ApiServer::ApiServer.Store;
+
+namespace ZenmeLin.Tests;
+
+/// <summary>Wrapping a domain (/wrap), linking one to NFT collections (/linked/link-ens) and claiming subdomains (/linked/claim).</summary>
+public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
+{
+    private const string AliceAddress = "0x3072E378eD0ccB8a4E330567c0FDfc36b006AC7f";
+    private const string BobAddress = "0x1f3810452383A8080744c7a3F48aB8B762d39a56";
+    private const string Azuki = "0xED5AF388653567Af2F388E6224dC7C4b3241C544";
+    private const string Doodles = "0x8a90CAb2b38dba80c64b7734e58Ee1dB38B8992e";
+    private const string Punks = "0xb47e3cd837dDF8e4c57F05d70Ab865de6e193BBB";
+    private static long _nonce = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
+    private Store Store => api.Services.GetRequiredService<Store>();
+    private EthChainConfig Config => api.Services.GetRequiredService<EthChainConfig>();
+
+    private static IElement Button(IRenderedComponent<App> app, string text)
+        => app.FindAll("button").First(b => b.TextContent.Trim() == text && b.ClassList.Contains("btn"));
+
+    /// <summary>Signs and sends one call as the key's wallet: the chain's refusal, or null when applied.</summary>
+    private string? Send<T>(string key, string to, T message, BigInteger? value = null) where T : FunctionMessage, new()
+    {
+        var signed = new LegacyTransactionSigner().SignTransaction(key.HexToByteArray(), new BigInteger(Config.ChainId), to,
+            value ?? 0, Interlocked.Increment(ref _nonce), 0, 3_000_000, message.GetCallData().ToHex(true)).EnsureHexPrefix();
+        return api.Services.GetRequiredService<Chain>().Send(signed).Error;
+    }
+
+    [Fact]
+    public void WrapApprovesOnceThenWrapsForSaleAtTheTypedPrice()
+    {
+        var app = RenderApp("/wrap", TestWallets.Alice);
+
+        app.WaitForAssertion(() => Button(app, "Approve ENS").Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "alicewonder.eth").Click(), Wait);
+        Assert.Contains(Store.EnsApprovals, a => Store.SameAddress(a, AliceAddress));
+        app.WaitForAssertion(() => Assert.Contains("Wrapping: alicewonder.eth", app.Markup), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Ξ 0.01", app.Markup), Wait);
+        app.Find("#mint-price-box").Change("0.25");
+        app.Find("form").Submit();
+
+        app.WaitForAssertion(() => Assert.Contains("alicewonder.eth is wrapped!", app.Markup), Wait);
+        var domain = Store.Domains.Single(d => d.Label == "alicewonder");
+        Assert.Equal((AliceAddress, 0.25m, 5, false), (domain.Owner, domain.MintPrice, domain.Royalty, domain.Withdrawn));
+        Assert.Equal(Config.DefaultRegistrationRules, domain.RegistrationRules, StringComparer.OrdinalIgnoreCase);
+        Assert.Equal(Config.ContractAddress, Store.EnsNameOf("alicewonder.eth")!.Owner, StringComparer.OrdinalIgnoreCase);
+        Assert.Contains("href=\"domains/alicewonder\"", app.Markup);
+    }
+
+    [Fact]
+    public void WrapUnderTheAllowlistRulesSkipsTheApprovalOfAnApprovedWallet()
+    {
+        var app = RenderApp("/wrap", TestWallets.Bob);
+
+        app.WaitForAssertion(() => Button(app, "bobbuilds.eth").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Equal(["Open", "Closed"], app.FindAll("#registration-method-group label").Select(l => l.TextContent)), Wait);
+        app.FindAll("#registration-method-group input")[1].Change("on");
+        app.WaitForAssertion(() => Assert.Contains("You can configure the addresses in your whitelist after wrapping the domain.", app.Markup), Wait);
+        Assert.Empty(app.FindAll("#mint-price-box"));
+        app.Find("form").Submit();
+
+        app.WaitForAssertion(() => Assert.Contains("bobbuilds.eth is wrapped!", app.Markup), Wait);
+        var domain = Store.Domains.Single(d => d.Label == "bobbuilds");
+        Assert.Equal(Config.WhitelistRegistrationRules, domain.RegistrationRules, StringComparer.OrdinalIgnoreCase);
+        Assert.Equal((BobAddress, 0.1m, WhitelistType.NotUploaded), (domain.Owner, domain.WhitelistMintPrice, domain.WhitelistType));
+    }
+
+    [Fact]
+    public void AWalletWithoutDomainsIsAskedForApprovalThenFindsNoDomainToChoose()
+    {
+        var app = RenderApp("/wrap", "0x" + RandomNumberGenerator.GetHexString(64));
+
+        app.WaitForAssertion(() => Assert.Contains("Approve the ZenmeLin contract once", app.Markup), Wait);
+        Button(app, "Approve ENS").Click();
+
+        app.WaitForAssertion(() => Assert.Contains("This wallet holds no .eth domain that can be chosen here.", app.Markup), Wait);
+    }
+
+    [Fact]
+    public void TheWrapFormRejectsAMissingPriceAndARoyaltyOutOfRange()
+    {
+        static List<string?> Errors(WrapDomainModel model)
+        {
+            var results = new List<ValidationResult>();
+            Validator.TryValidateObject(model, new ValidationContext(model), results, validateAllProperties: true);
+            return results.Select(r => r.ErrorMessage).ToList();
+        }
+
+        Assert.Equal(["The mint price must be at least Ξ 0.01."], Errors(new WrapDomainModel("x", 1) { MintPrice = 0 }));
+        Assert.Single(Errors(new WrapDomainModel("x", 1) { Royalty = 11 }));
+        // Not for sale, or under the allowlist rules, the price is not asked for.
+        Assert.Empty(Errors(new WrapDomainModel("x", 1) { MintPrice = 0, ForSale = false }));
+        Assert.Empty(Errors(new WrapDomainModel("x", 1) { MintPrice = 0, RegistrationRules = RegistrationRules.Closed }));
+    }
+
+    [Fact]
+    public void TheContractRefusesADepositWithoutApprovalOwnershipOrTheFee()
+    {
+        DepositEns Deposit(string label) => new() { Label = label, Royalty = 5, MintPrice = 0, DefaultImageUri = "" };
+
+        Assert.Equal("The main contract is not approved for the sender's names", Send(TestWallets.Admin, Config.ContractAddress, Deposit("punks"), Store.DepositCost));
+        Assert.Equal($"{BobAddress} does not own alicedreams.eth", Send(TestWallets.Bob, Config.ContractAddress, Deposit("alicedreams"), Store.DepositCost));
+        Assert.Equal("The value does not cover the deposit cost", Send(TestWallets.Bob, Config.ContractAddress, Deposit("bobclub"), Store.DepositCost - 1));
+        Assert.DoesNotContain(Store.Domains, d => d.Label is "punks" or "alicedreams" or "bobclub");
+    }
+
+    [Fact]
+    public void LinkSetsTheMapperAsControllerThenMapsTwoCollections()
+    {
+        var app = RenderApp("/linked/link-ens", TestWallets.Alice);
+
+        app.WaitForAssertion(() => Button(app, "aliceclub.eth").Click(), Wait);
+        app.WaitForAssertion(() => Button(app, "Set Controller").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Configuring: aliceclub.eth", app.Markup), Wait);
+        Assert.Equal(Config.GenericMapper, Store.EnsNameOf("aliceclub.eth")!.Controller, StringComparer.OrdinalIgnoreCase);
+        app.FindAll("input.contract-address-box")[0].Change(Azuki);
+        app.FindAll("input.contract-address-box")[1].Change(Doodles);
+        app.Find("form").Submit();
+
+        app.WaitForAssertion(() => Assert.Contains("Your domain is linked.", app.Markup), Wait);
+        var linked = Store.LinkedDomainOf("aliceclub.eth")!;
+        Assert.Equal(["Azuki", "Doodles"], linked.Contracts.Select(c => c.Name));
+        Assert.False(linked.NumericOnly);
+        Assert.Contains("href=\"linked/claim/aliceclub\"", app.Markup);
+
+        Button(app, "Manage Linked Domains").Click();
+        app.WaitForAssertion(() => Assert.Contains("aliceclub.eth", app.Find("ul.list-group").TextContent), Wait);
+        Assert.EndsWith("/manage/offered", Services.GetRequiredService<NavigationManager>().Uri);
+        Assert.Contains("href=\"linked/claim/azukis\"", app.Find("ul.list-group").InnerHtml);
+    }
+
+    [Fact]
+    public void LinkSkipsASetControllerAndRefusesABadAddressAndNumericOnlyWithTwoContracts()
+    {
+        var app = RenderApp("/linked/link-ens", TestWallets.Alice);
+
+        // azukis.eth already has the mapper as its controller.
+        app.WaitForAssertion(() => Button(app, "azukis.eth").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Configuring: azukis.eth", app.Markup), Wait);
+        app.FindAll("input.contract-address-box")[0].Change("0x1234");
+        app.Find("form").Submit();
+        app.WaitForAssertion(() => Assert.Contains("Every contract must be a valid Ethereum address.", app.Markup), Wait);
+
+        app.FindAll("input.contract-address-box")[0].Change(Azuki);
+        app.Find("#numeric-only-switch").Change(true);
+        app.WaitForAssertion(() => Assert.True(app.Find("#numeric-only-switch").HasAttribute("checked")), Wait);
+        app.WaitForAssertion(() => app.FindAll("input.contract-address-box")[1].Change(Doodles), Wait);
+        app.WaitForAssertion(() => Assert.False(app.Find("#numeric-only-switch").HasAttribute("checked")), Wait);
+        Assert.True(app.Find("#numeric-only-switch").HasAttribute("disabled"));
+        Assert.Equal(["Azuki"], Store.LinkedDomainOf("azukis.eth")!.Contracts.Select(c => c.Name));
+
+        var model = new ConfigureOfferingModel("azukis.eth") { NumericOnly = true };
+        model.Contracts[0].Address = Azuki;
+        model.Contracts[1].Address = Doodles;
+        Assert.Contains(model.Validate(new ValidationContext(model)), r => r.ErrorMessage == "Numeric only works with a single contract.");
+    }
+
+    [Fact]
+    public void TheRegistryAndMapperRefuseWhatTheSenderDoesNotControl()
+    {
+        var bobclub = Store.LabelHash("bobclub");
+        AddEnsContractMapping Mapping() => new() { DomainArray = ["bobclub", "eth"], EnsId = bobclub, NftContracts = [Azuki], NumericOnly = false, OverwriteUnusedSubdomains = true };
+
+        Assert.Equal($"{AliceAddress} does not own bobclub.eth", Send(TestWallets.Alice, Config.ENSAddress, new Reclaim { Id = bobclub, Address = Config.GenericMapper }));
+        Assert.Equal("The mapper is not the domain's controller", Send(TestWallets.Bob, Config.GenericMapper, Mapping()));
+        Assert.Null(Send(TestWallets.Bob, Config.ENSAddress, new Reclaim { Id = bobclub, Address = Config.GenericMapper }));
+        Assert.Equal($"{AliceAddress} does not own bobclub.eth", Send(TestWallets.Alice, Config.GenericMapper, Mapping()));
+        Assert.Null(Send(TestWallets.Bob, Config.GenericMapper, Mapping()));
+        Assert.True(Store.OverwriteUnusedSubdomains["bobclub.eth"]);
+    }
+
+    [Fact]
+    public void TheClaimSelectionFindsADomainBySearchAndAnUnknownOneShowsTheErrorContent()
+    {
+        var app = RenderApp("/linked/claim");
+
+        app.WaitForAssertion(() => Assert.Contains("punks.eth", app.Markup), Wait);
+        app.Find("input[placeholder='Search...']").Input("azu");
+        app.WaitForAssertion(() => Assert.Equal(["azukis.eth"], app.FindAll("h4 a").Select(a => a.TextContent)), Wait);
+        Assert.Equal("linked/claim/azukis", app.Find("h4 a").GetAttribute("href"));
+        app.Find("input[placeholder='Search...']").Input("nothing-like-it");
+        app.WaitForAssertion(() => Assert.Contains("No linked domain matches your search.", app.Markup), Wait);
+
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/linked/claim/nosuchname");
+        app.WaitForAssertion(() => Assert.Contains("This linked domain could not be loaded.", app.Markup), Wait);
+    }
+
+    [Fact]
+    public void ClaimingWithAnOwnedNftCreatesTheSubdomainForItsHolder()
+    {
+        var app = RenderApp("/linked/claim/azukis", TestWallets.Alice);
+        var claimed = Store.LinkedDomainOf("azukis.eth")!.SubdomainCount;
+
+        app.WaitForAssertion(() => Assert.Contains("Azuki #1", app.Markup), Wait);
+        Assert.DoesNotContain("Azuki #42", app.Markup);
+        Button(app, "Select").Click();
+        app.WaitForAssertion(() => app.Find("input.form-control-lg").Input("wonderland"), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Claim wonderland.azukis.eth", app.Markup), Wait);
+        app.Find("form").Submit();
+        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
+        var subdomain = Store.Subdomains.Single(s => s.FullDomain == "wonderland.azukis.eth");
+        Assert.Equal(AliceAddress, subdomain.Owner);
+        Assert.Equal(claimed + 1, Store.LinkedDomainOf("azukis.eth")!.SubdomainCount);
+    }
+
+    [Fact]
+    public void ClaimingATakenLabelIsRefusedWithTheWindowsError()
+    {
+        Assert.Null(Send(TestWallets.Alice, Config.GenericMapper, new ClaimSubdomain { EnsId = Store.LabelHash("azukis"), NftId = 1, NftContract = Azuki, Label = "taken" }));
+        var app = RenderApp("/linked/claim/azukis", TestWallets.Bob);
+
+        app.WaitForAssertion(() => Button(app, "Select").Click(), Wait);
+        app.WaitForAssertion(() => app.Find("input.form-control-lg").Input("taken"), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Claim taken.azukis.eth", app.Markup), Wait);
+        app.Find("form").Submit();
+        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Contains("There was an error claiming your subdomain: taken.azukis.eth is taken", app.Markup), Wait);
+        Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "taken.azukis.eth").Owner);
+    }
+
+    [Fact]
+    public void ANumericOnlyDomainTakesTheTokenIdAsLabel()
+    {
+        var app = RenderApp("/linked/claim/punks", TestWallets.Alice);
+
+        app.WaitForAssertion(() => Button(app, "Select").Click(), Wait);
+        app.WaitForAssertion(() => Assert.Contains("Claim 7804.punks.eth", app.Markup), Wait);
+        Assert.Empty(app.FindAll("input.form-control-lg"));
+        app.Find("form").Submit();
+        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+
+        app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
+        Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "7804.punks.eth").Owner);
+    }
+
+    [Fact]
+    public void TheMapperRefusesClaimsWithoutTheNftOrWithAnotherLabelOnANumericDomain()
+    {
+        ClaimSubdomain Claim(string domain, BigInteger id, string contract, string label) => new() { EnsId = Store.LabelHash(domain), NftId = id, NftContract = contract, Label = label };
+
+        Assert.Equal($"{AliceAddress} does not hold that NFT", Send(TestWallets.Alice, Config.GenericMapper, Claim("azukis", 42, Azuki, "mine")));
+        Assert.Equal("This domain's subdomains are the NFTs' token ids", Send(TestWallets.Admin, Config.GenericMapper, Claim("punks", 3100, Punks, "king")));
+        Assert.Equal("The NFT's collection is not linked to the domain", Send(TestWallets.Bob, Config.GenericMapper, Claim("punks", 100, Doodles, "100")));
+        Assert.Equal("The domain is not linked", Send(TestWallets.Bob, Config.GenericMapper, Claim("bobbuilds", 100, Doodles, "100")));
+    }
+
+    [Fact]
+    public void AWalletHoldingNoEligibleNftSeesThePanesOwnState()
+    {
+        var app = RenderApp("/linked/claim/punks", TestWallets.Bob);
+
+        app.WaitForAssertion(() => Assert.Contains("This wallet holds no NFT of the eligible collections.", app.Markup), Wait);
+    }
+}

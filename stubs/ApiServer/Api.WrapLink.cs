@@ -31,14 +31,14 @@ public static class WrapLinkApi
         api.MapPost("/IsEnsApproved", (Call c) => Api.Ok(c.Store.EnsApprovals.Any(a => Store.SameAddress(a, c.Wallet.Address))));
         api.MapPost("/GetDepositCost", (Call c) => Api.Ok(c.Store.DepositCost));
         api.MapPost("/GetDomainOwner", (Call c) =>
-            c.Store.EnsNameOf(c.Arg<BigInteger>("tokenId")) is { } name ? Api.Ok(name.Owner) : Api.Fail("Unknown domain"));
+            c.Store.FindEnsName(c.Arg<BigInteger>("tokenId")) is { } name ? Api.Ok(name.Owner) : Api.Fail("Unknown domain"));
         api.MapPost("/GetDomainController", (Call c) =>
-            c.Store.EnsNameOf(c.Arg<string>("domain")) is { } name ? Api.Ok(name.Controller ?? "") : Api.Fail("Unknown domain"));
+            c.Store.FindEnsName(c.Arg<string>("domain")) is { } name ? Api.Ok(name.Controller ?? "") : Api.Fail("Unknown domain"));
         api.MapPost("/GetOfferedDomainConfig", (Call c) => Api.Ok(c.Store.LinkedDomainOf(c.Arg<string>("domain")) is { } linked
             ? new OfferedDomainConfigResult { Initialised = true, EnsId = linked.EnsId, NftContracts = linked.Contracts.Select(x => x.Address).ToList(), NumericOnly = linked.NumericOnly }
             : new OfferedDomainConfigResult()));
         api.MapPost("/GetEnsDomainsForUser", (Call c) => Api.Ok(c.Store.EnsNames.Where(e => Store.SameAddress(e.Owner, c.Wallet.Address))
             .Select(e => new DomainInfo { Domain = e.Name, Label = e.Name[..^4], TokenId = Store.LabelHash(e.Name[..^4]) }).ToList()));
-        api.MapPost("/GetLinkedDomainsForUser", (Call c) => Api.Ok(c.Store.LinkedDomains.Where(l => Store.SameAddress(c.Store.EnsNameOf(l.DomainName)?.Owner, c.Wallet.Address)).ToList()));
+        api.MapPost("/GetLinkedDomainsForUser", (Call c) => Api.Ok(c.Store.LinkedDomains.Where(l => Store.SameAddress(c.Store.FindEnsName(l.DomainName)?.Owner, c.Wallet.Address)).ToList()));
     }
 }

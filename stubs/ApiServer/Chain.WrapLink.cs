@@ -22,7 +22,7 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
 
         chain.On<Reclaim>(config.ENSAddress, (m, tx) =>
         {
-            if (store.EnsNameOf(m.Id) is not { } name) return "Unknown domain";
+            if (store.FindEnsName(m.Id) is not { } name) return "Unknown domain";
             if (!Store.SameAddress(name.Owner, tx.Sender)) return $"{tx.Sender} does not own {name.Name}";
             name.Controller = Utils.ToChecksumAddress(m.Address);
             return null;
@@ -34,7 +34,7 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
         chain.On<AddEnsContractMapping>(config.GenericMapper, (m, tx) =>
         {
             var domain = string.Join(".", m.DomainArray);
-            if (store.EnsNameOf(domain) is not { } name || Store.LabelHash(name.Name[..^4]) != m.EnsId) return $"Unknown domain {domain}";
+            if (store.FindEnsName(domain) is not { } name || Store.LabelHash(name.Name[..^4]) != m.EnsId) return $"Unknown domain {domain}";
             if (!Store.SameAddress(name.Owner, tx.Sender)) return $"{tx.Sender} does not own {name.Name}";
             if (!Store.SameAddress(name.Controller, config.GenericMapper)) return "The mapper is not the domain's controller";
             if (m.NftContracts.Count == 0) return "No NFT contract given";
@@ -70,7 +70,7 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
     /// <summary>The sender hands its approved .eth name to the main contract, paying the fee; the domain is wrapped on its terms.</summary>
     private string? Deposit(ChainTx tx, string label, System.Numerics.BigInteger royalty, System.Numerics.BigInteger mintPrice, string? image, string rules)
     {
-        if (store.EnsNameOf(label + ".eth") is not { } name) return $"Unknown domain {label}.eth";
+        if (store.FindEnsName(label + ".eth") is not { } name) return $"Unknown domain {label}.eth";
         if (!Store.SameAddress(name.Owner, tx.Sender)) return $"{tx.Sender} does not own {name.Name}";
         if (!store.EnsApprovals.Any(a => Store.SameAddress(a, tx.Sender))) return "The main contract is not approved for the sender's names";
         if (tx.Value < store.DepositCost) return "The value does not cover the deposit cost";

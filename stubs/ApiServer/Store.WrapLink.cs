@@ -14,7 +14,7 @@ public partial class Store
     public Dictionary<string, bool> OverwriteUnusedSubdomains { get; set; } = new();
 
     /// <summary>The .eth name with that token id (label hash).</summary>
-    public EnsName? EnsNameOf(BigInteger tokenId) => EnsNames.FirstOrDefault(e => LabelHash(e.Name[..^4]) == tokenId);
-    public EnsName? EnsNameOf(string? name) => EnsNames.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+    public EnsName? FindEnsName(BigInteger tokenId) => EnsNames.FirstOrDefault(e => LabelHash(e.Name[..^4]) == tokenId);
+    public EnsName? FindEnsName(string? name) => EnsNames.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
     public LinkedDomain? LinkedDomainOf(string? name) => LinkedDomains.FirstOrDefault(l => l.DomainName.Equals(name, StringComparison.OrdinalIgnoreCase));
 }

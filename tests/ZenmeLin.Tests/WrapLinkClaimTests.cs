@@ -60,7 +60,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         var domain = Store.Domains.Single(d => d.Label == "alicewonder");
         Assert.Equal((AliceAddress, 0.25m, 5, false), (domain.Owner, domain.MintPrice, domain.Royalty, domain.Withdrawn));
         Assert.Equal(Config.DefaultRegistrationRules, domain.RegistrationRules, StringComparer.OrdinalIgnoreCase);
-        Assert.Equal(Config.ContractAddress, Store.EnsNameOf("alicewonder.eth")!.Owner, StringComparer.OrdinalIgnoreCase);
+        Assert.Equal(Config.ContractAddress, Store.FindEnsName("alicewonder.eth")!.Owner, StringComparer.OrdinalIgnoreCase);
         Assert.Contains("href=\"domains/alicewonder\"", app.Markup);
     }
 
@@ -129,7 +129,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Button(app, "aliceclub.eth").Click(), Wait);
         app.WaitForAssertion(() => Button(app, "Set Controller").Click(), Wait);
         app.WaitForAssertion(() => Assert.Contains("Configuring: aliceclub.eth", app.Markup), Wait);
-        Assert.Equal(Config.GenericMapper, Store.EnsNameOf("aliceclub.eth")!.Controller, StringComparer.OrdinalIgnoreCase);
+        Assert.Equal(Config.GenericMapper, Store.FindEnsName("aliceclub.eth")!.Controller, StringComparer.OrdinalIgnoreCase);
         app.FindAll("input.contract-address-box")[0].Change(Azuki);
         app.FindAll("input.contract-address-box")[1].Change(Doodles);
         app.Find("form").Submit();

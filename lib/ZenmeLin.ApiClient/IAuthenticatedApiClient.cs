@@ -40,9 +40,9 @@ public interface IAuthenticatedApiClient
     Task<ApiResult<List<DomainInfo>>> GetEnsDomainsForUser();
     /// <summary>The caller's entries on the domain's finalised allowlist.</summary>
     Task<ApiResult<List<LabelledWhitelistEntry>>> GetFinalLabelledWhitelistEntriesForAddressAndDomain(int domainId);
+    Task<ApiResult<MaxQuantityWhitelistEntryStateForAddressAndDomain>> GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(int domainId, BigInteger tokenId);
     /// <summary>The linked domains whose .eth name the caller holds.</summary>
     Task<ApiResult<List<LinkedDomain>>> GetLinkedDomainsForUser();
-    Task<ApiResult<MaxQuantityWhitelistEntryStateForAddressAndDomain>> GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(int domainId, BigInteger tokenId);
     /// <summary>The root on chain (32 bytes).</summary>
     Task<ApiResult<byte[]>> GetMerkleRootForDomain(BigInteger tokenId);
     /// <summary>The root of the stored allowlist, 0x hex.</summary>
@@ -102,9 +102,9 @@ public class AuthenticatedApiClient(HttpClient http, ApiCredentials credentials)
     public Task<ApiResult<Dictionary<string, string>>> GetDomainsRegistrationRules(IEnumerable<BigInteger> tokenIds) => Post<Dictionary<string, string>>(new { tokenIds = tokenIds.ToList() });
     public Task<ApiResult<List<DomainInfo>>> GetEnsDomainsForUser() => Post<List<DomainInfo>>(new { });
     public Task<ApiResult<List<LabelledWhitelistEntry>>> GetFinalLabelledWhitelistEntriesForAddressAndDomain(int domainId) => Post<List<LabelledWhitelistEntry>>(new { domainId });
-    public Task<ApiResult<List<LinkedDomain>>> GetLinkedDomainsForUser() => Post<List<LinkedDomain>>(new { });
     public Task<ApiResult<MaxQuantityWhitelistEntryStateForAddressAndDomain>> GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(int domainId, BigInteger tokenId)
         => Post<MaxQuantityWhitelistEntryStateForAddressAndDomain>(new { domainId, tokenId });
+    public Task<ApiResult<List<LinkedDomain>>> GetLinkedDomainsForUser() => Post<List<LinkedDomain>>(new { });
     public Task<ApiResult<byte[]>> GetMerkleRootForDomain(BigInteger tokenId) => Post<byte[]>(new { tokenId });
     public Task<ApiResult<string>> GetMerkleRootForLabelledWhitelistEntries(int domainId) => Post<string>(new { domainId });
     public Task<ApiResult<string>> GetMerkleRootForMaxQuantityWhitelistEntries(int domainId) => Post<string>(new { domainId });

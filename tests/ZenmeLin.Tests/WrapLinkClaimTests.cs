@@ -32,6 +32,9 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     private Store Store => api.Services.GetRequiredService<Store>();
     private EthChainConfig Config => api.Services.GetRequiredService<EthChainConfig>();
 
+    /// <summary>Finds and triggers on the renderer's thread, so no render slips in between.</summary>
+    private static void Act(IRenderedComponent<App> app, Action act) => app.InvokeAsync(act).GetAwaiter().GetResult();
+
     private static IElement Button(IRenderedComponent<App> app, string text)
         => app.FindAll("button").First(b => b.TextContent.Trim() == text && b.ClassList.Contains("btn"));
 
@@ -48,13 +51,13 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     {
         var app = RenderApp("/wrap", TestWallets.Alice);
 
-        app.WaitForAssertion(() => Button(app, "Approve ENS").Click(), Wait);
-        app.WaitForAssertion(() => Button(app, "alicewonder.eth").Click(), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Approve ENS").Click()), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "alicewonder.eth").Click()), Wait);
         Assert.Contains(Store.EnsApprovals, a => Store.SameAddress(a, AliceAddress));
         app.WaitForAssertion(() => Assert.Contains("Wrapping: alicewonder.eth", app.Markup), Wait);
         app.WaitForAssertion(() => Assert.Contains("Ξ 0.01", app.Markup), Wait);
-        app.Find("#mint-price-box").Change("0.25");
-        app.Find("form").Submit();
+        Act(app, () => app.Find("#mint-price-box").Change("0.25"));
+        Act(app, () => app.Find("form").Submit());
 
         app.WaitForAssertion(() => Assert.Contains("alicewonder.eth is wrapped!", app.Markup), Wait);
         var domain = Store.Domains.Single(d => d.Label == "alicewonder");
@@ -69,12 +72,12 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     {
         var app = RenderApp("/wrap", TestWallets.Bob);
 
-        app.WaitForAssertion(() => Button(app, "bobbuilds.eth").Click(), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "bobbuilds.eth").Click()), Wait);
         app.WaitForAssertion(() => Assert.Equal(["Open", "Closed"], app.FindAll("#registration-method-group label").Select(l => l.TextContent)), Wait);
-        app.FindAll("#registration-method-group input")[1].Change("on");
+        Act(app, () => app.FindAll("#registration-method-group input")[1].Change("on"));
         app.WaitForAssertion(() => Assert.Contains("You can configure the addresses in your whitelist after wrapping the domain.", app.Markup), Wait);
         Assert.Empty(app.FindAll("#mint-price-box"));
-        app.Find("form").Submit();
+        Act(app, () => app.Find("form").Submit());
 
         app.WaitForAssertion(() => Assert.Contains("bobbuilds.eth is wrapped!", app.Markup), Wait);
         var domain = Store.Domains.Single(d => d.Label == "bobbuilds");
@@ -88,7 +91,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         var app = RenderApp("/wrap", "0x" + RandomNumberGenerator.GetHexString(64));
 
         app.WaitForAssertion(() => Assert.Contains("Approve the ZenmeLin contract once", app.Markup), Wait);
-        Button(app, "Approve ENS").Click();
+        Act(app, () => Button(app, "Approve ENS").Click());
 
         app.WaitForAssertion(() => Assert.Contains("This wallet holds no .eth domain that can be chosen here.", app.Markup), Wait);
     }
@@ -126,13 +129,13 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     {
         var app = RenderApp("/linked/link-ens", TestWallets.Alice);
 
-        app.WaitForAssertion(() => Button(app, "aliceclub.eth").Click(), Wait);
-        app.WaitForAssertion(() => Button(app, "Set Controller").Click(), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "aliceclub.eth").Click()), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Set Controller").Click()), Wait);
         app.WaitForAssertion(() => Assert.Contains("Configuring: aliceclub.eth", app.Markup), Wait);
         Assert.Equal(Config.GenericMapper, Store.FindEnsName("aliceclub.eth")!.Controller, StringComparer.OrdinalIgnoreCase);
-        app.FindAll("input.contract-address-box")[0].Change(Azuki);
-        app.FindAll("input.contract-address-box")[1].Change(Doodles);
-        app.Find("form").Submit();
+        Act(app, () => app.FindAll("input.contract-address-box")[0].Change(Azuki));
+        Act(app, () => app.FindAll("input.contract-address-box")[1].Change(Doodles));
+        Act(app, () => app.Find("form").Submit());
 
         app.WaitForAssertion(() => Assert.Contains("Your domain is linked.", app.Markup), Wait);
         var linked = Store.LinkedDomainOf("aliceclub.eth")!;
@@ -140,7 +143,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         Assert.False(linked.NumericOnly);
         Assert.Contains("href=\"linked/claim/aliceclub\"", app.Markup);
 
-        Button(app, "Manage Linked Domains").Click();
+        Act(app, () => Button(app, "Manage Linked Domains").Click());
         app.WaitForAssertion(() => Assert.Contains("aliceclub.eth", app.Find("ul.list-group").TextContent), Wait);
         Assert.EndsWith("/manage/offered", Services.GetRequiredService<NavigationManager>().Uri);
         Assert.Contains("href=\"linked/claim/azukis\"", app.Find("ul.list-group").InnerHtml);
@@ -152,16 +155,16 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         var app = RenderApp("/linked/link-ens", TestWallets.Alice);
 
         // azukis.eth already has the mapper as its controller.
-        app.WaitForAssertion(() => Button(app, "azukis.eth").Click(), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "azukis.eth").Click()), Wait);
         app.WaitForAssertion(() => Assert.Contains("Configuring: azukis.eth", app.Markup), Wait);
-        app.FindAll("input.contract-address-box")[0].Change("0x1234");
-        app.Find("form").Submit();
+        Act(app, () => app.FindAll("input.contract-address-box")[0].Change("0x1234"));
+        Act(app, () => app.Find("form").Submit());
         app.WaitForAssertion(() => Assert.Contains("Every contract must be a valid Ethereum address.", app.Markup), Wait);
 
-        app.FindAll("input.contract-address-box")[0].Change(Azuki);
-        app.Find("#numeric-only-switch").Change(true);
+        Act(app, () => app.FindAll("input.contract-address-box")[0].Change(Azuki));
+        Act(app, () => app.Find("#numeric-only-switch").Change(true));
         app.WaitForAssertion(() => Assert.True(app.Find("#numeric-only-switch").HasAttribute("checked")), Wait);
-        app.WaitForAssertion(() => app.FindAll("input.contract-address-box")[1].Change(Doodles), Wait);
+        app.WaitForAssertion(() => Act(app, () => app.FindAll("input.contract-address-box")[1].Change(Doodles)), Wait);
         app.WaitForAssertion(() => Assert.False(app.Find("#numeric-only-switch").HasAttribute("checked")), Wait);
         Assert.True(app.Find("#numeric-only-switch").HasAttribute("disabled"));
         Assert.Equal(["Azuki"], Store.LinkedDomainOf("azukis.eth")!.Contracts.Select(c => c.Name));
@@ -192,10 +195,10 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         var app = RenderApp("/linked/claim");
 
         app.WaitForAssertion(() => Assert.Contains("punks.eth", app.Markup), Wait);
-        app.Find("input[placeholder='Search...']").Input("azu");
+        Act(app, () => app.Find("input[placeholder='Search...']").Input("azu"));
         app.WaitForAssertion(() => Assert.Equal(["azukis.eth"], app.FindAll("h4 a").Select(a => a.TextContent)), Wait);
         Assert.Equal("linked/claim/azukis", app.Find("h4 a").GetAttribute("href"));
-        app.Find("input[placeholder='Search...']").Input("nothing-like-it");
+        Act(app, () => app.Find("input[placeholder='Search...']").Input("nothing-like-it"));
         app.WaitForAssertion(() => Assert.Contains("No linked domain matches your search.", app.Markup), Wait);
 
         Services.GetRequiredService<NavigationManager>().NavigateTo("/linked/claim/nosuchname");
@@ -210,11 +213,11 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
 
         app.WaitForAssertion(() => Assert.Contains("Azuki #1", app.Markup), Wait);
         Assert.DoesNotContain("Azuki #42", app.Markup);
-        Button(app, "Select").Click();
-        app.WaitForAssertion(() => app.Find("input.form-control-lg").Input("wonderland"), Wait);
+        Act(app, () => Button(app, "Select").Click());
+        app.WaitForAssertion(() => Act(app, () => app.Find("input.form-control-lg").Input("wonderland")), Wait);
         app.WaitForAssertion(() => Assert.Contains("Claim wonderland.azukis.eth", app.Markup), Wait);
-        app.Find("form").Submit();
-        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+        Act(app, () => app.Find("form").Submit());
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Claim").Click()), Wait);
 
         app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
         var subdomain = Store.Subdomains.Single(s => s.FullDomain == "wonderland.azukis.eth");
@@ -228,11 +231,11 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         Assert.Null(Send(TestWallets.Alice, Config.GenericMapper, new ClaimSubdomain { EnsId = Store.LabelHash("azukis"), NftId = 1, NftContract = Azuki, Label = "taken" }));
         var app = RenderApp("/linked/claim/azukis", TestWallets.Bob);
 
-        app.WaitForAssertion(() => Button(app, "Select").Click(), Wait);
-        app.WaitForAssertion(() => app.Find("input.form-control-lg").Input("taken"), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Select").Click()), Wait);
+        app.WaitForAssertion(() => Act(app, () => app.Find("input.form-control-lg").Input("taken")), Wait);
         app.WaitForAssertion(() => Assert.Contains("Claim taken.azukis.eth", app.Markup), Wait);
-        app.Find("form").Submit();
-        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+        Act(app, () => app.Find("form").Submit());
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Claim").Click()), Wait);
 
         app.WaitForAssertion(() => Assert.Contains("There was an error claiming your subdomain: taken.azukis.eth is taken", app.Markup), Wait);
         Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "taken.azukis.eth").Owner);
@@ -243,11 +246,11 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     {
         var app = RenderApp("/linked/claim/punks", TestWallets.Alice);
 
-        app.WaitForAssertion(() => Button(app, "Select").Click(), Wait);
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Select").Click()), Wait);
         app.WaitForAssertion(() => Assert.Contains("Claim 7804.punks.eth", app.Markup), Wait);
         Assert.Empty(app.FindAll("input.form-control-lg"));
-        app.Find("form").Submit();
-        app.WaitForAssertion(() => Button(app, "Claim").Click(), Wait);
+        Act(app, () => app.Find("form").Submit());
+        app.WaitForAssertion(() => Act(app, () => Button(app, "Claim").Click()), Wait);
 
         app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
         Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "7804.punks.eth").Owner);

@@ -19,6 +19,7 @@ app.MapAdminContentApi();
 app.MapDomainsApi();
 app.MapAllowlistApi();
 app.MapManageApi();
+app.MapWrapLinkApi();
 app.MapUnknownApi();
 app.MapChain();
 app.MapFallbackToFile("index.html");

@@ -15,7 +15,7 @@ public class PagesTests(ApiFactory api) : AppTestContext(api)
 
         app.FindAll(".accordion-button").First(b => b.TextContent.Contains("What is ZenmeLin?")).Click();
 
-        Assert.Contains("lets owners of .eth domains", app.Markup);
+        app.WaitForAssertion(() => Assert.Contains("lets owners of .eth domains", app.Find("main").InnerHtml), TimeSpan.FromSeconds(3));
     }
 
     [Fact]

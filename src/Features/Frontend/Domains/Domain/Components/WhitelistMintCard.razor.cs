@@ -54,7 +54,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 // The markup shows a danger alert whenever Domain stays null, so this flag is not
                 // what hides the whitelist card.
                 this.Error = true;
-                _dispatcher.Dispatch(new Stores.UIActions.Notify("error", $"There was an issue loading details for the domain: {response.ErrorMessage}", null, true, true, 15000));
+                _dispatcher.Dispatch(new Features.Stores.UIActions.Notify("error", $"There was an issue loading details for the domain: {response.ErrorMessage}", null, true, true, 15000));
             }
             Loading = false;
             StateHasChanged();

@@ -40,4 +40,20 @@ public class ShellTests(ApiFactory api) : AppTestContext(api)
         Assert.Equal(AccessLevel.None, Wallet.Value.AccessLevel);
         Assert.Contains("Connect Wallet", app.Find("nav").TextContent);
     }
+
+    [Fact]
+    public void AccessLevelGateAsksToConnectThenToSwitchNetworkThenShowsItsContent()
+    {
+        // The stand-in wallet starts on another chain than the configured one.
+        JSInterop.Setup<string?>("localStorage.getItem", "standin-wallet-chain").SetResult("1");
+        var app = RenderApp("/manage/wrapped");
+        Assert.Contains("Authentication Required", app.Find("main").TextContent);
+
+        app.FindAll("main button").First(b => b.TextContent.Contains("Connect Wallet")).Click();
+
+        app.WaitForAssertion(() => Assert.Contains("Switch Network", app.Find("main").TextContent), Wait);
+        app.FindAll("main button").First(b => b.TextContent.Contains("Switch to")).Click();
+
+        app.WaitForAssertion(() => Assert.Contains("You have no wrapped domains yet.", app.Find("main").TextContent), Wait);
+    }
 }

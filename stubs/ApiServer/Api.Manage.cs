@@ -36,5 +36,5 @@ public static class ManageApi
     /// <summary>The address a name resolves to: a subdomain's redirect, else its owner; a .eth name's resolved address.</summary>
     public static string? Resolve(Store store, string name) => store.Subdomains.FirstOrDefault(s => s.FullDomain.Equals(name, StringComparison.OrdinalIgnoreCase)) is { } sub
         ? sub.RedirectAddress ?? sub.Owner
-        : store.EnsNames.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.ResolvedAddress;
+        : store.FindEnsName(name)?.ResolvedAddress;
 }

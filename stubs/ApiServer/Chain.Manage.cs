@@ -58,5 +58,5 @@ public class ManageChain(Store store, EthChainConfig config) : IChainHandlers
         return null;
     }
 
-    private EnsName Ens(DomainRow d) => store.EnsNames.First(e => e.Name.Equals(d.Label + ".eth", StringComparison.OrdinalIgnoreCase));
+    private EnsName Ens(DomainRow d) => store.EnsNameOf(d.Label) ?? throw new InvalidOperationException($"{d.Label}.eth is not in the ENS registry");
 }

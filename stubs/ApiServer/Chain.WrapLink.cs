@@ -60,7 +60,7 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
             if (linked.NumericOnly && m.Label != m.NftId.ToString()) return "This domain's subdomains are the NFTs' token ids";
             if (string.IsNullOrEmpty(m.Label)) return "No label given";
             var fullDomain = $"{m.Label}.{linked.DomainName}";
-            if (store.Subdomains.Any(s => s.FullDomain.Equals(fullDomain, StringComparison.OrdinalIgnoreCase))) return $"{fullDomain} is taken";
+            if (store.SubdomainTaken(fullDomain)) return $"{fullDomain} is taken";
             store.Subdomains.Add(new() { Id = Store.NextId(store.Subdomains), TokenId = Store.NameHash(fullDomain), Label = m.Label, FullDomain = fullDomain, Owner = tx.Sender, Created = DateTime.UtcNow, Updated = DateTime.UtcNow });
             linked.SubdomainCount = (linked.SubdomainCount ?? 0) + 1;
             return null;

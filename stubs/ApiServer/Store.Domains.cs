@@ -21,7 +21,7 @@ public partial class Store
     /// <summary>The domain row of a token (a wrapped row before an earlier, withdrawn one).</summary>
     public DomainRow? FindByTokenId(BigInteger tokenId) => Domains.Where(d => d.TokenId == tokenId).OrderBy(d => d.Withdrawn).FirstOrDefault();
     public DomainRow DomainByTokenId(BigInteger tokenId) => FindByTokenId(tokenId) ?? throw new InvalidOperationException($"There is no domain with token id {tokenId}");
-    public EnsName? EnsNameOf(string label) => EnsNames.FirstOrDefault(e => e.Name.Equals(label + ".eth", StringComparison.OrdinalIgnoreCase));
+    public EnsName? EnsNameOf(string label) => FindEnsName(label + ".eth");
     public bool SubdomainTaken(string fullName) => Subdomains.Any(s => s.FullDomain.Equals(fullName, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>The domain's token as the main contract reports it; the current holder is the ENS registry's owner of the name.</summary>

@@ -94,7 +94,7 @@ public partial class Store
     /// <summary>The owner of a full name: a wrapped domain's owner, a .eth name's owner in the ENS registry, or a subdomain's owner.</summary>
     public string? OwnerOf(string name) =>
         Domains.FirstOrDefault(d => !d.Withdrawn && (d.Label + ".eth").Equals(name, StringComparison.OrdinalIgnoreCase))?.Owner
-        ?? EnsNames.FirstOrDefault(e => e.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.Owner
+        ?? FindEnsName(name)?.Owner
         ?? Subdomains.FirstOrDefault(s => s.FullDomain.Equals(name, StringComparison.OrdinalIgnoreCase))?.Owner;
 }
 

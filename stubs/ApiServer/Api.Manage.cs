@@ -11,6 +11,8 @@ namespace ApiServer;
 
 public static class ManageApi
 {
+    private const string DefaultSubdomainImage = "https://ipfs.io/ipfs/QmYWSU93qnqDvAwHGEpJbEEghGa7w7RbsYo9mYYroQnr1D";
+
     public static void MapManageApi(this IEndpointRouteBuilder app)
     {
         var api = app.MapApi("Authenticated").RequireWallet();
@@ -27,8 +29,9 @@ public static class ManageApi
             var request = c.Arg<GetSubdomainsImageAndPrettyNamesRequest>("request");
             var result = new SubdomainsImageAndPrettyNamesResult { PrettyNames = request.Addresses.Distinct().ToDictionary(a => a, c.Store.EnsOrPrettyName) };
             result.PrettyNames["NAN"] = "";
+            // Its avatar, else its domain's default image, else the default image the app itself falls back to.
             result.ImageUris = request.Subdomains.DistinctBy(s => s.FullDomain).ToDictionary(s => s.FullDomain, s => c.Store.TextOf(s.FullDomain, "avatar")
-                ?? c.Store.Domains.FirstOrDefault(d => d.Id == s.TopLevelDomainId)?.DefaultImage ?? "");
+                ?? c.Store.Domains.FirstOrDefault(d => d.Id == s.TopLevelDomainId)?.DefaultImage ?? DefaultSubdomainImage);
             return Api.Ok(result);
         });
     }

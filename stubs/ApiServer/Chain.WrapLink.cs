@@ -47,7 +47,6 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
                 // The collection's name as other linked domains know it, else its short address.
                 Name = store.LinkedDomains.SelectMany(l => l.Contracts).FirstOrDefault(x => Store.SameAddress(x.Address, a))?.Name ?? a.ToPrettyName(),
             }).ToList();
-            store.OverwriteUnusedSubdomains[name.Name] = m.OverwriteUnusedSubdomains;
             return null;
         });
 
@@ -61,7 +60,8 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
             if (string.IsNullOrEmpty(m.Label)) return "No label given";
             var fullDomain = $"{m.Label}.{linked.DomainName}";
             if (store.SubdomainTaken(fullDomain)) return $"{fullDomain} is taken";
-            store.Subdomains.Add(new() { Id = Store.NextId(store.Subdomains), TokenId = Store.NameHash(fullDomain), Label = m.Label, FullDomain = fullDomain, Owner = tx.Sender, Created = DateTime.UtcNow, Updated = DateTime.UtcNow });
+            // Top-level domain 0: a linked domain is not wrapped, so no wrapped domain's list or default image takes it.
+            store.Subdomains.Add(new() { Id = Store.NextId(store.Subdomains), TokenId = Store.NameHash(fullDomain), Label = m.Label, FullDomain = fullDomain, Owner = tx.Sender, TopLevelDomainId = 0, Created = DateTime.UtcNow, Updated = DateTime.UtcNow });
             linked.SubdomainCount = (linked.SubdomainCount ?? 0) + 1;
             return null;
         });
@@ -85,7 +85,8 @@ public class WrapLinkChain(Store store, EthChainConfig config) : IChainHandlers
         domain.Locked = false;
         domain.MintPrice = price;
         domain.WhitelistMintPrice = Store.SameAddress(rules, config.WhitelistRegistrationRules) ? price : 0;
-        domain.WhitelistType = domain.FinalisedWhitelistType = Store.SameAddress(rules, config.WhitelistRegistrationRules) ? WhitelistType.NotUploaded : WhitelistType.None;
+        // No allowlist type chosen and none on chain yet, under either rules: the owner picks one on the allowlist page.
+        domain.WhitelistType = domain.FinalisedWhitelistType = WhitelistType.Undefined;
         domain.Royalty = (int)royalty;
         domain.DefaultImage = string.IsNullOrEmpty(image) ? null : image;
         domain.RegistrationRules = Utils.ToChecksumAddress(rules);

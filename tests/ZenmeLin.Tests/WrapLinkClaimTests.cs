@@ -82,7 +82,10 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Assert.Contains("bobbuilds.eth is wrapped!", app.Markup), Wait);
         var domain = Store.Domains.Single(d => d.Label == "bobbuilds");
         Assert.Equal(Config.WhitelistRegistrationRules, domain.RegistrationRules, StringComparer.OrdinalIgnoreCase);
-        Assert.Equal((BobAddress, 0.1m, WhitelistType.NotUploaded), (domain.Owner, domain.WhitelistMintPrice, domain.WhitelistType));
+        Assert.Equal((BobAddress, 0.1m), (domain.Owner, domain.WhitelistMintPrice));
+        // Its allowlist page offers the owner the type selection: no type chosen yet.
+        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/manage/wrapped/whitelist/bobbuilds"));
+        app.WaitForAssertion(() => Assert.Contains("Whitelist Type", app.Markup), Wait);
     }
 
     [Fact]
@@ -223,6 +226,10 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         var subdomain = Store.Subdomains.Single(s => s.FullDomain == "wonderland.azukis.eth");
         Assert.Equal(AliceAddress, subdomain.Owner);
         Assert.Equal(claimed + 1, Store.LinkedDomainOf("azukis.eth")!.SubdomainCount);
+
+        // The claiming wallet's subdomains page lists it, with the default image.
+        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/manage/subdomains"));
+        app.WaitForAssertion(() => Assert.Contains("https:...oQnr1D", app.FindAll(".card").Single(c => c.TextContent.Contains("wonderland.azukis.eth")).TextContent), Wait);
     }
 
     [Fact]

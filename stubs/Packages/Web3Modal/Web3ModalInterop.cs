@@ -14,7 +14,6 @@ namespace Blazor_Web3Modal
     public class AccountState
     {
         public string? Address { get; set; }
-        public bool IsConnected { get; set; }
     }
 
     public class NetworkState
@@ -64,10 +63,11 @@ namespace Blazor_Web3Modal
     }
 
     /// <summary>The key is the localStorage item standin-wallet-key (a new random key is stored there when missing);
-    /// the chain is standin-wallet-chain, else EthChainConfig:ChainId. It starts disconnected; OpenModal connects at once.</summary>
+    /// the chain is standin-wallet-chain, else EthChainConfig:ChainId. OpenModal connects at once; a wallet still connected
+    /// when the page was left (standin-wallet-connected) connects again on Configure, until Disconnect.</summary>
     public class Web3ModalInterop : IWeb3ModalInterop
     {
-        internal const string KeyItem = "standin-wallet-key", ChainItem = "standin-wallet-chain";
+        internal const string KeyItem = "standin-wallet-key", ChainItem = "standin-wallet-chain", ConnectedItem = "standin-wallet-connected";
         private static readonly BigInteger DefaultGas = 3_000_000;
 
         private readonly IJSRuntime _js;
@@ -100,31 +100,36 @@ namespace Blazor_Web3Modal
             return _key = new EthECKey(stored.Trim());
         }
 
-        public async Task Configure() => await LoadAsync();
+        public async Task Configure()
+        {
+            await LoadAsync();
+            if (!_connected && await _js.InvokeAsync<string?>("localStorage.getItem", ConnectedItem) != null) await OpenModal();
+        }
 
         public async Task OpenModal()
         {
             await LoadAsync();
             _connected = true;
-            AccountChanged?.Invoke(this, new AccountChangedEventArgs { AccountState = new AccountState { Address = Address, IsConnected = true } });
+            await _js.InvokeVoidAsync("localStorage.setItem", ConnectedItem, "true");
+            AccountChanged?.Invoke(this, new AccountChangedEventArgs { AccountState = new AccountState { Address = Address } });
             NetworkChanged?.Invoke(this, new NetworkChangedEventArgs { NetworkState = new NetworkState { Id = _chainId } });
         }
 
-        public Task Disconnect()
+        public async Task Disconnect()
         {
             // Already disconnected: no event, so the app's disconnect effects do not call back forever.
-            if (!_connected) return Task.CompletedTask;
+            if (!_connected) return;
             _connected = false;
+            await _js.InvokeVoidAsync("localStorage.removeItem", ConnectedItem);
             AccountChanged?.Invoke(this, new AccountChangedEventArgs());
             NetworkChanged?.Invoke(this, new NetworkChangedEventArgs());
-            return Task.CompletedTask;
         }
 
         /// <summary>The connected account; its Address is null while disconnected.</summary>
         public async Task<Web3ModalResult<AccountState>> GetAccountState()
         {
             await LoadAsync();
-            return Web3ModalResult<AccountState>.Ok(new AccountState { Address = _connected ? Address : null, IsConnected = _connected });
+            return Web3ModalResult<AccountState>.Ok(new AccountState { Address = _connected ? Address : null });
         }
 
         public async Task<Web3ModalResult<NetworkState>> GetNetworkState()

@@ -1,5 +1,5 @@
 // Stand-in browser helpers for the outside packages: file download (Telerik grid export),
-// the width listener (PinguApps MediaQueryState) and the hover hook (TelerikTooltip).
+// the width listener (PinguApps MediaQueryState) and the hover hook (TelerikTooltip); last, icons that follow re-renders.
 window.standin = {
     download(fileName, mimeType, base64) {
         const link = document.createElement("a");
@@ -37,3 +37,14 @@ window.standin = {
         delete this.tooltips[id];
     }
 };
+
+// Font Awesome's "nest" mode draws an element's icon once; when Blazor changes the element's classes in place
+// (a button's Icon, a copied mark), the drawn svg is dropped so Font Awesome draws the new icon.
+new MutationObserver(records => {
+    for (const { target } of records) {
+        if (target instanceof SVGElement || !target.hasAttribute("data-fa-i2svg") || ![...target.classList].some(c => c.startsWith("fa-"))) continue;
+        target.querySelectorAll(":scope > svg[data-fa-i2svg]").forEach(svg => svg.remove());
+        target.removeAttribute("data-fa-i2svg");
+        window.FontAwesome?.dom.i2svg({ node: target.parentNode });
+    }
+}).observe(document, { attributes: true, attributeFilter: ["class"], subtree: true });

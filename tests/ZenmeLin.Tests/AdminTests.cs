@@ -71,6 +71,20 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
+    public void HoveringAWalletsNotesMarkShowsItsNotes()
+    {
+        var app = AdminAt("/admin/users");
+        app.WaitForAssertion(() => Assert.NotNull(Row(app, "0x1f38...9a56").QuerySelector(".fa-circle-check")), Wait);
+
+        // The hover hands the tooltip the data- attributes of the mark under the pointer.
+        var mark = Row(app, "0x1f38...9a56").QuerySelector(".fa-circle-check")!;
+        var data = mark.Attributes.Where(a => a.Name.StartsWith("data-")).ToDictionary(a => a.Name[5..], a => a.Value);
+        app.InvokeAsync(() => app.FindComponent<Telerik.Blazor.Components.TelerikTooltip>().Instance.Show(data, 0, 0, 0));
+
+        app.WaitForAssertion(() => Assert.Equal("Early allowlist member", app.Find(".tooltip").TextContent.Trim()), Wait);
+    }
+
+    [Fact]
     public void CreatingAWalletByAddressAddsARowThatOpensItsPage()
     {
         var app = AdminAt("/admin/users");

@@ -261,7 +261,8 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
         Assert.Equal("0x1f38...9a56", Cell(app, "satoshi.vitalikfans.eth", "Address"));
         app.WaitForAssertion(() => Assert.Equal("Not Set", Cell(app, "satoshi.vitalikfans.eth", "Reverse Record")), Wait);
         Assert.False(Button(app, "satoshi.vitalikfans.eth", "Reverse Record").HasAttribute("disabled"));
-        Assert.Equal("<unset>", Cell(app, "satoshi.vitalikfans.eth", "Image"));
+        // Without an avatar or a default image of its domain, the default image.
+        app.WaitForAssertion(() => Assert.Equal("https:...oQnr1D", Cell(app, "satoshi.vitalikfans.eth", "Image")), Wait);
     }
 
     [Fact]

@@ -5,7 +5,7 @@ namespace Telerik.DataSource
 {
     public enum ListSortDirection { Ascending, Descending }
 
-    public enum FilterOperator { IsEqualTo, IsNotEqualTo, Contains, DoesNotContain, StartsWith, EndsWith }
+    public enum FilterOperator { Contains }
 
     public enum FilterCompositionLogicalOperator { And, Or }
 
@@ -37,11 +37,7 @@ namespace Telerik.DataSource
         public ListSortDirection SortDirection { get; set; }
     }
 
-    public class GroupDescriptor
-    {
-        public string Member { get; set; } = "";
-        public ListSortDirection SortDirection { get; set; }
-    }
+    public class GroupDescriptor { }
 
     /// <summary>Page is 1-based; PageSize 0 means all rows.</summary>
     public class DataSourceRequest
@@ -97,18 +93,6 @@ namespace Telerik.DataSource.Extensions
         };
 
         static bool Compare(object? value, FilterDescriptor f)
-        {
-            string text = Convert.ToString(value) ?? "", wanted = Convert.ToString(f.Value) ?? "";
-            var cmp = StringComparison.OrdinalIgnoreCase;
-            return f.Operator switch
-            {
-                FilterOperator.Contains => text.Contains(wanted, cmp),
-                FilterOperator.DoesNotContain => !text.Contains(wanted, cmp),
-                FilterOperator.StartsWith => text.StartsWith(wanted, cmp),
-                FilterOperator.EndsWith => text.EndsWith(wanted, cmp),
-                FilterOperator.IsNotEqualTo => !text.Equals(wanted, cmp),
-                _ => text.Equals(wanted, cmp),
-            };
-        }
+            => (Convert.ToString(value) ?? "").Contains(Convert.ToString(f.Value) ?? "", StringComparison.OrdinalIgnoreCase);
     }
 }

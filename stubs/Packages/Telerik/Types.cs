@@ -80,15 +80,11 @@ namespace Telerik.Blazor.Components
 
     public class WizardStepChangeEventArgs
     {
-        public int TargetIndex { get; set; }
         public bool IsCancelled { get; set; }
     }
 
     public class FileSelectFileInfo
     {
-        public string Name { get; set; } = "";
-        public string Extension { get; set; } = "";
-        public long Size { get; set; }
         public bool InvalidExtension { get; set; }
         public Stream Stream { get; set; } = Stream.Null;
     }

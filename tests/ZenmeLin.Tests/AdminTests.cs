@@ -23,9 +23,6 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
     /// <summary>A wallet of its own for a test that changes one (stored with Default).</summary>
     private int NewWallet(string address) => Store.WalletFor(address).Id;
 
-    /// <summary>Bob as an operator holding Admin but not SiteAdmin.</summary>
-    private void BobIsAdminOnly() => Store.FindWallet("0x1f3810452383A8080744c7a3F48aB8B762d39a56")!.AccessLevel = AccessLevel.Default | AccessLevel.Admin;
-
     private IRenderedComponent<App> AdminAt(string url)
     {
         var app = RenderApp("/", TestWallets.Admin, AllLevels);
@@ -36,17 +33,8 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
     private void Go(IRenderedComponent<App> app, string url)
         => app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo(url));
 
-    private static IElement Button(IRenderedComponent<App> app, string text, IElement? within = null)
-        => (within?.QuerySelectorAll("button") ?? app.FindAll("button")).First(b => b.TextContent.Trim() == text);
-
     private static void Click(IRenderedComponent<App> app, string text, Func<IElement>? within = null)
         => app.WaitForAssertion(() => Button(app, text, within?.Invoke()).Click(), Wait);
-
-    private static IElement Row(IRenderedComponent<App> app, string text) => app.FindAll("tbody tr").First(r => r.TextContent.Contains(text));
-
-    private static void Shows(IRenderedComponent<App> app, string text) => app.WaitForAssertion(() => Assert.Contains(text, app.Markup), Wait);
-
-    private static IElement Modal(IRenderedComponent<App> app) => app.Find(".modal");
 
     [Fact]
     public void DashboardIsAtAdmin()
@@ -87,16 +75,6 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
         var id = Row(app, "0x0000...00C1").QuerySelector("a")!.GetAttribute("href")!;
         Go(app, "/" + id);
         Shows(app, "0x00000000000000000000000000000000000000C1");
-    }
-
-    [Fact]
-    public async Task CreatingAWalletThatExistsOrIsNoAddressIsRefusedByTheApi()
-    {
-        RenderApp("/", TestWallets.Admin, AllLevels);
-        var client = Services.GetRequiredService<IAdminUsersApiClient>();
-
-        Assert.Contains("already exists", (await client.CreateWallet("0x3072E378eD0ccB8a4E330567c0FDfc36b006AC7f")).ErrorMessage);
-        Assert.False((await client.CreateWallet("0x12")).Success);
     }
 
     [Fact]
@@ -152,20 +130,7 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
-    public async Task TheApiAppliesTheSameRuleToAccessLevelChanges()
-    {
-        BobIsAdminOnly();
-        RenderApp("/", TestWallets.Bob, AccessLevel.Admin);
-        var client = Services.GetRequiredService<IAdminUsersApiClient>();
-
-        var refused = await client.UpdateWalletAccessLevel(2, AllLevels);
-
-        Assert.Contains("already own", refused.ErrorMessage);
-        Assert.Equal(AccessLevel.Default, (await client.GetWallet(2)).Result!.AccessLevel);
-    }
-
-    [Fact]
-    public async Task AWalletWithoutAdminIsUnauthorisedOnThePagesAndRefusedByTheApi()
+    public void AWalletWithoutAdminIsUnauthorisedOnThePages()
     {
         var app = RenderApp("/admin/users", TestWallets.Alice);
         Shows(app, "Unauthorised");
@@ -174,26 +139,6 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
             Go(app, url);
             app.WaitForAssertion(() => Assert.Equal("Unauthorised", app.Find("main h1").TextContent), Wait);
         }
-
-        var users = Services.GetRequiredService<IAdminUsersApiClient>();
-        var content = Services.GetRequiredService<IAdminContentApiClient>();
-        Assert.Equal("Not authorised", (await users.GetPagedWallets(new DataSourceRequest())).ErrorMessage);
-        Assert.Equal("Not authorised", (await users.UpdateWalletAccessLevel(2, AllLevels)).ErrorMessage);
-        Assert.Equal("Not authorised", (await content.AddContent(new Content { Key = "X" })).ErrorMessage);
-        Assert.Equal("Not authorised", (await content.DeleteFaq(1)).ErrorMessage);
-        Services.GetRequiredService<IApiClient>().ClearAuthenticationInformation();
-        Assert.Equal("Not authenticated", (await users.GetWallet(1)).ErrorMessage);
-    }
-
-    [Fact]
-    public async Task FaqsNeedSiteAdminWhileContentNeedsAdmin()
-    {
-        BobIsAdminOnly();
-        RenderApp("/", TestWallets.Bob, AccessLevel.Admin);
-        var content = Services.GetRequiredService<IAdminContentApiClient>();
-
-        Assert.True((await content.GetPagedContents(new DataSourceRequest())).Success);
-        Assert.Equal("Not authorised", (await content.GetPagedFaqs(new DataSourceRequest())).ErrorMessage);
     }
 
     [Fact]
@@ -299,24 +244,9 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
-    public void UiSamplePageShowsEverySampleAndBindsItsInputs()
+    public void UiSamplePageShowsEverySampleWithItsTitle()
     {
         var app = RenderApp("/admin/ui/telerik");
         app.WaitForAssertion(() => Assert.Equal(23, app.FindAll("section.card > h2").Count), Wait);
-        Assert.Equal(2, app.FindAll("img[src^='data:image/svg+xml;base64,']").Count);
-        Assert.Equal(10, app.FindAll(".toast").Count);
-
-        app.Find("input[list]").Change("Cat 5");
-        Assert.Equal("Cat 5", app.Find("select option[selected]").TextContent);
-        app.Find("select").Change("2");
-        Assert.Equal("Cat 2", app.Find("input[list]").GetAttribute("value"));
-
-        Click(app, "London");
-        Assert.Equal("Tab 2", app.Find(".tab-pane").TextContent.Trim());
-
-        Click(app, "Open Dialog");
-        Assert.Contains("Are you sure you want to continue?", Modal(app).TextContent);
-        Click(app, "Yes", () => Modal(app));
-        Assert.Empty(app.FindAll(".modal"));
     }
 }

@@ -1,4 +1,5 @@
 extern alias ApiServer;
+using AngleSharp.Dom;
 using Blazor_Web3Modal;
 using Bunit;
 using Fluxor;
@@ -30,7 +31,13 @@ public static class TestWallets
 /// </summary>
 public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
 {
+    /// <summary>The addresses of the <see cref="TestWallets"/> keys.</summary>
+    protected const string AdminAddress = "0xcE2c1dc4AF925Be745050c7939688d91e75cc60D";
+    protected const string AliceAddress = "0x3072E378eD0ccB8a4E330567c0FDfc36b006AC7f";
+    protected const string BobAddress = "0x1f3810452383A8080744c7a3F48aB8B762d39a56";
     protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+    /// <summary>Long enough for a window's 10 s poll to see its transaction.</summary>
+    protected static readonly TimeSpan Poll = TimeSpan.FromSeconds(30);
 
     protected AppTestContext(ApiFactory api)
     {
@@ -61,6 +68,19 @@ public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
         }
         return app;
     }
+
+    /// <summary>The last .btn button (not a wizard's or tab strip's step), within the element if given, whose text is exactly that.</summary>
+    protected static IElement Button(IRenderedComponent<App> app, string text, IElement? within = null)
+        => (within?.QuerySelectorAll("button.btn") ?? app.FindAll("button.btn")).Last(b => b.TextContent.Trim() == text);
+
+    /// <summary>The last open window, or the last one whose text holds the title.</summary>
+    protected static IElement Modal(IRenderedComponent<App> app, string title = "") => app.FindAll(".modal").Last(m => m.TextContent.Contains(title));
+
+    /// <summary>The first table row that holds the text.</summary>
+    protected static IElement Row(IRenderedComponent<App> app, string text) => app.FindAll("tbody tr").First(r => r.TextContent.Contains(text));
+
+    protected static void Shows(IRenderedComponent<App> app, string text, TimeSpan? wait = null)
+        => app.WaitForAssertion(() => Assert.Contains(text, app.Markup), wait ?? Wait);
 
     private sealed class TestHostEnvironment : IWebAssemblyHostEnvironment
     {

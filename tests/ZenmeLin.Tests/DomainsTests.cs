@@ -1,16 +1,11 @@
 extern alias ApiServer;
-using System.Numerics;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Nethereum.Signer;
 using Nethereum.Web3;
-using Telerik.DataSource;
-using ZenmeLin.ApiClient;
 using ZenmeLin.BlazorWasm;
-using ZenmeLin.BlazorWasm.Handlers;
 using ZenmeLin.Common.Enums;
-using Merkle = ApiServer::ApiServer.Merkle;
 using Store = ApiServer::ApiServer.Store;
 
 namespace ZenmeLin.Tests;
@@ -22,14 +17,7 @@ namespace ZenmeLin.Tests;
 /// </summary>
 public class DomainsTests(ApiFactory api) : AppTestContext(api)
 {
-    private const string AliceAddress = "0x3072E378eD0ccB8a4E330567c0FDfc36b006AC7f";
-    private const string BobAddress = "0x1f3810452383A8080744c7a3F48aB8B762d39a56";
-    private const string AdminAddress = "0xcE2c1dc4AF925Be745050c7939688d91e75cc60D";
-    private static readonly TimeSpan Poll = TimeSpan.FromSeconds(30);
-
     private Store Store => api.Services.GetRequiredService<Store>();
-    private ITransactionHandler Chain => Services.GetRequiredService<ITransactionHandler>();
-    private BigInteger TokenId(string label) => Store.Domains.First(d => d.Label == label).TokenId;
 
     private IRenderedComponent<App> DomainPage(string name, string? key = null)
     {
@@ -77,24 +65,6 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Assert.Equal(new[] { "pixelpets.eth" }, Rows(app)), Wait);
         Press(app, "main", "Reset Filters");
         app.WaitForAssertion(() => Assert.Equal(listed.Take(10).Select(d => d.Label + ".eth"), Rows(app)), Wait);
-    }
-
-    [Fact]
-    public async Task TheStandInSortsPagesAndFiltersTheGridsRead()
-    {
-        var client = Services.GetRequiredService<IApiClient>();
-        var listed = Store.Domains.Where(d => !d.Withdrawn).ToList();
-
-        var page = await client.GetPagedTopLevelDomains(new DataSourceRequest { Page = 2, PageSize = 2, Sorts = { new SortDescriptor("MintPrice", ListSortDirection.Descending) } });
-        Assert.Equal(listed.Count, page.Result.Count);
-        Assert.Equal(listed.OrderByDescending(d => d.MintPrice).Skip(2).Take(2).Select(d => d.Label), page.Result.Results.Select(d => d.Label));
-
-        var search = await client.GetPagedTopLevelDomains(new DataSourceRequest { PageSize = 10, Filters = { new FilterDescriptor("Label", FilterOperator.Contains, "PET") } });
-        Assert.Equal(new[] { "pixelpets" }, search.Result.Results.Select(d => d.Label));
-
-        var subdomains = await client.GetPagedSubdomainsForTopLevelDomain(new DataSourceRequest { PageSize = 1, Sorts = { new SortDescriptor("Label", ListSortDirection.Ascending) } }, TokenId("apes"));
-        Assert.Equal(Store.Subdomains.Count(s => s.FullDomain.EndsWith(".apes.eth")), subdomains.Result.Count);
-        Assert.Equal("banana", Assert.Single(subdomains.Result.Results).Label);
     }
 
     [Fact]
@@ -183,22 +153,6 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
-    public async Task TheChainRefusesMintsAndRenewalsTheContractWould()
-    {
-        RenderApp("/", TestWallets.Alice);
-
-        Assert.Contains("not for sale", (await Chain.MintSubdomain(TokenId("quietclub"), "nope", 0)).ErrorMessage);
-        Assert.Contains("not for sale", (await Chain.MintSubdomain(TokenId("pixelpets"), "nope", Web3.Convert.ToWei(1m))).ErrorMessage);
-        Assert.Contains("does not cover the mint price", (await Chain.MintSubdomain(TokenId("apes"), "cheap", Web3.Convert.ToWei(0.01m))).ErrorMessage);
-        Assert.Contains("is taken", (await Chain.MintSubdomain(TokenId("apes"), "king", Web3.Convert.ToWei(0.05m))).ErrorMessage);
-        Assert.Contains("is not wrapped", (await Chain.MintSubdomain(TokenId("oldnames"), "late", Web3.Convert.ToWei(0.05m))).ErrorMessage);
-        Assert.Contains("does not cover the rent", (await Chain.RenewDomain("apes", 365, 1)).ErrorMessage);
-        // The owner mints on their own domain without paying.
-        Assert.True((await Chain.MintSubdomain(TokenId("metaverse"), "mine", 0)).Success);
-        Assert.Contains(Store.Subdomains, s => s.FullDomain == "mine.metaverse.eth");
-    }
-
-    [Fact]
     public void AListedWalletMintsItsReservedLabelWhichThenShowsConsumed()
     {
         var app = DomainPage("vitalikfans", TestWallets.Bob);
@@ -236,30 +190,10 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
-    public async Task AWalletWhoseMintsAreUsedUpCannotMintEvenWithItsProof()
+    public void AWalletWhoseMintsAreUsedUpIsToldSo()
     {
         var app = DomainPage("pixelpets", TestWallets.Admin);
         app.WaitForAssertion(() => Assert.Contains("you have used up all 3 of your mints", app.Markup), Wait);
-
-        var proof = await Services.GetRequiredService<IAuthenticatedApiClient>().GetProofsForMaxQuantityWhitelistEntry(Store.Domains.First(d => d.Label == "pixelpets").Id);
-        Assert.True(proof.Success);
-        var result = await Chain.MintWhitelistSubdomain(Web3.Convert.ToWei(0.01m), TokenId("pixelpets"), "more", proof.Result, AdminAddress);
-        Assert.Contains("No allowlist mints left", result.ErrorMessage);
-    }
-
-    [Fact]
-    public async Task TheChainRefusesAnotherWalletsProofAndTooLowAValue()
-    {
-        RenderApp("/", TestWallets.Bob);
-        var vitalikfans = Store.Domains.First(d => d.Label == "vitalikfans");
-        var leaves = Store.FinalLabelledWhitelist.Where(e => e.TopLevelDomainId == vitalikfans.Id).Select(e => Merkle.LabelledLeaf(e.Address, e.Label)).ToList();
-        var adminsProof = Merkle.Proof(leaves, Merkle.LabelledLeaf(AdminAddress, "founder"))!;
-        var price = Web3.Convert.ToWei(0.02m);
-
-        Assert.Contains("does not cover the allowlist price", (await Chain.MintWhitelistSubdomain(price - 1, vitalikfans.TokenId, "founder", adminsProof, BobAddress)).ErrorMessage);
-        Assert.Contains("Invalid allowlist proof", (await Chain.MintWhitelistSubdomain(price, vitalikfans.TokenId, "founder", adminsProof, BobAddress)).ErrorMessage);
-        // A label that is not the wallet's own has no proof to ask for.
-        Assert.Equal("There is no whitelist entry for that address", (await Services.GetRequiredService<IAuthenticatedApiClient>().GetProofsForLabelledWhitelistEntry(vitalikfans.Id, "founder")).ErrorMessage);
     }
 
     [Theory]

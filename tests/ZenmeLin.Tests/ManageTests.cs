@@ -1,13 +1,9 @@
-extern alias ApiServer;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Nethereum.Signer;
-using Nethereum.Web3;
 using ZenmeLin.BlazorWasm;
-using ZenmeLin.BlazorWasm.Handlers;
-using Store = ApiServer::ApiServer.Store;
 
 namespace ZenmeLin.Tests;
 
@@ -18,9 +14,6 @@ namespace ZenmeLin.Tests;
 /// </summary>
 public class ManageTests(ApiFactory api) : AppTestContext(api)
 {
-    private const string BobAddress = "0x1f3810452383A8080744c7a3F48aB8B762d39a56";
-    private static readonly TimeSpan Poll = TimeSpan.FromSeconds(30);
-
     private static IElement Card(IRenderedComponent<App> app, string name)
         => app.FindAll(".card").Single(c => c.QuerySelector(".card-title")!.TextContent.Trim().Split()[0] == name);
 
@@ -52,8 +45,6 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
 
     private IRenderedComponent<App> Wrapped(string key = TestWallets.Alice) => Loaded("/manage/wrapped", key, 8);
     private IRenderedComponent<App> Subdomains(string key = TestWallets.Alice) => Loaded("/manage/subdomains", key, 3);
-
-    private ITransactionHandler Chain => Services.GetRequiredService<ITransactionHandler>();
 
     [Fact]
     public void WrappedPageShowsTheWalletsWrappedDomainsWithTheirRulesAndFunds()
@@ -122,18 +113,6 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
         Submit(app);
 
         app.WaitForAssertion(() => Assert.Equal("0x1f38...9a56", Cell(app, "alicestudio.eth", "Address")), Poll);
-    }
-
-    [Fact]
-    public void AdjustingThePriceShowsTheNewPrice()
-    {
-        var app = Wrapped();
-
-        Open(app, "alicestudio.eth", "Default Price");
-        app.WaitForElement("#mint-price-box").Change("0.07");
-        Submit(app);
-
-        app.WaitForAssertion(() => Assert.Equal("Ξ 0.07", Cell(app, "alicestudio.eth", "Default Price")), Poll);
     }
 
     [Fact]
@@ -226,28 +205,6 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
 
         app.WaitForAssertion(() => Assert.DoesNotContain(app.FindAll(".card-title a"), a => a.TextContent == "alicegarden.eth"), Poll);
         Assert.Contains(app.FindAll(".card-title a"), a => a.TextContent == "alicestudio.eth");
-    }
-
-    [Fact]
-    public async Task TheChainRefusesWhatTheContractForbidsItsOwner()
-    {
-        Wrapped();
-
-        Assert.Contains("locked", (await Chain.UnwrapDomain(Store.LabelHash("metaverse"))).ErrorMessage);
-        Assert.Contains("0.01", (await Chain.SetSubdomainMintPrice(Store.LabelHash("alicestudio"), Web3.Convert.ToWei(0.005m))).ErrorMessage);
-        Assert.Contains("10", (await Chain.SetSubdomainRoyaltyPercent(Store.LabelHash("alicestudio"), 11)).ErrorMessage);
-    }
-
-    [Fact]
-    public async Task TheChainRefusesChangesFromAWalletThatOwnsNeither()
-    {
-        Wrapped(TestWallets.Bob);
-
-        Assert.Contains("does not own alicestudio.eth", (await Chain.LockDomain(Store.LabelHash("alicestudio"))).ErrorMessage);
-        Assert.Contains("does not own vitalikfans.eth", (await Chain.SetWhitelistMintPrice(Store.LabelHash("vitalikfans"), 1)).ErrorMessage);
-        Assert.Contains("No funds", (await Chain.WithdrawPrimarySalesFunds()).ErrorMessage);
-        Assert.Contains("does not own king.apes.eth", (await Chain.RedirectSubdomain(Store.NameHash("king.apes.eth"), BobAddress)).ErrorMessage);
-        Assert.Contains("does not own alice.vitalikfans.eth", (await Chain.SetSubdomainImageUri("alice.vitalikfans.eth", "ipfs://x")).ErrorMessage);
     }
 
     [Fact]

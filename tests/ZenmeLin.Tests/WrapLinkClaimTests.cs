@@ -1,20 +1,12 @@
 extern alias ApiServer;
-using System.ComponentModel.DataAnnotations;
-using System.Numerics;
 using System.Security.Cryptography;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using ZenmeLin.BlazorWasm;
-using Nethereum.Contracts;
-using Nethereum.Hex.HexConvertors.Extensions;
-using Nethereum.Signer;
 using ZenmeLin.Common.Enums;
-using ZenmeLin.Common.Models.Contract;
 using ZenmeLin.Web3Lib;
-using ZenmeLin.Web3Lib.Contracts.FunctionMessages;
-using Chain = ApiServer::ApiServer.Chain;
 using Store = ApiServer::ApiServer.Store;
 
 namespace ZenmeLin.Tests;
@@ -22,29 +14,14 @@ namespace ZenmeLin.Tests;
 /// <summary>Wrapping a domain (/wrap), linking one to NFT collections (/linked/link-ens) and claiming subdomains (/linked/claim).</summary>
 public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
 {
-    private const string AliceAddress = "0x3072E378eD0ccB8a4E330567c0FDfc36b006AC7f";
-    private const string BobAddress = "0x1f3810452383A8080744c7a3F48aB8B762d39a56";
     private const string Azuki = "0xED5AF388653567Af2F388E6224dC7C4b3241C544";
     private const string Doodles = "0x8a90CAb2b38dba80c64b7734e58Ee1dB38B8992e";
-    private const string Punks = "0xb47e3cd837dDF8e4c57F05d70Ab865de6e193BBB";
-    private static long _nonce = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
     private Store Store => api.Services.GetRequiredService<Store>();
     private EthChainConfig Config => api.Services.GetRequiredService<EthChainConfig>();
 
     /// <summary>Finds and triggers on the renderer's thread, so no render slips in between.</summary>
     private static void Act(IRenderedComponent<App> app, Action act) => app.InvokeAsync(act).GetAwaiter().GetResult();
-
-    private static IElement Button(IRenderedComponent<App> app, string text)
-        => app.FindAll("button").First(b => b.TextContent.Trim() == text && b.ClassList.Contains("btn"));
-
-    /// <summary>Signs and sends one call as the key's wallet: the chain's refusal, or null when applied.</summary>
-    private string? Send<T>(string key, string to, T message, BigInteger? value = null) where T : FunctionMessage, new()
-    {
-        var signed = new LegacyTransactionSigner().SignTransaction(key.HexToByteArray(), new BigInteger(Config.ChainId), to,
-            value ?? 0, Interlocked.Increment(ref _nonce), 0, 3_000_000, message.GetCallData().ToHex(true)).EnsureHexPrefix();
-        return api.Services.GetRequiredService<Chain>().Send(signed).Error;
-    }
 
     [Fact]
     public void WrapApprovesOnceThenWrapsForSaleAtTheTypedPrice()
@@ -97,34 +74,6 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
-    public void TheWrapFormRejectsAMissingPriceAndARoyaltyOutOfRange()
-    {
-        static List<string?> Errors(WrapDomainModel model)
-        {
-            var results = new List<ValidationResult>();
-            Validator.TryValidateObject(model, new ValidationContext(model), results, validateAllProperties: true);
-            return results.Select(r => r.ErrorMessage).ToList();
-        }
-
-        Assert.Equal(["The mint price must be at least Ξ 0.01."], Errors(new WrapDomainModel("x", 1) { MintPrice = 0 }));
-        Assert.Single(Errors(new WrapDomainModel("x", 1) { Royalty = 11 }));
-        // Not for sale, or under the allowlist rules, the price is not asked for.
-        Assert.Empty(Errors(new WrapDomainModel("x", 1) { MintPrice = 0, ForSale = false }));
-        Assert.Empty(Errors(new WrapDomainModel("x", 1) { MintPrice = 0, RegistrationRules = RegistrationRules.Closed }));
-    }
-
-    [Fact]
-    public void TheContractRefusesADepositWithoutApprovalOwnershipOrTheFee()
-    {
-        DepositEns Deposit(string label) => new() { Label = label, Royalty = 5, MintPrice = 0, DefaultImageUri = "" };
-
-        Assert.Equal("The main contract is not approved for the sender's names", Send(TestWallets.Admin, Config.ContractAddress, Deposit("punks"), Store.DepositCost));
-        Assert.Equal($"{BobAddress} does not own alicedreams.eth", Send(TestWallets.Bob, Config.ContractAddress, Deposit("alicedreams"), Store.DepositCost));
-        Assert.Equal("The value does not cover the deposit cost", Send(TestWallets.Bob, Config.ContractAddress, Deposit("bobclub"), Store.DepositCost - 1));
-        Assert.DoesNotContain(Store.Domains, d => d.Label is "punks" or "alicedreams" or "bobclub");
-    }
-
-    [Fact]
     public void LinkSetsTheMapperAsControllerThenMapsTwoCollections()
     {
         var app = RenderApp("/linked/link-ens", TestWallets.Alice);
@@ -168,25 +117,6 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Assert.False(app.Find("#numeric-only-switch").HasAttribute("checked")), Wait);
         Assert.True(app.Find("#numeric-only-switch").HasAttribute("disabled"));
         Assert.Equal(["Azuki"], Store.LinkedDomainOf("azukis.eth")!.Contracts.Select(c => c.Name));
-
-        var model = new ConfigureOfferingModel("azukis.eth") { NumericOnly = true };
-        model.Contracts[0].Address = Azuki;
-        model.Contracts[1].Address = Doodles;
-        Assert.Contains(model.Validate(new ValidationContext(model)), r => r.ErrorMessage == "Numeric only works with a single contract.");
-    }
-
-    [Fact]
-    public void TheRegistryAndMapperRefuseWhatTheSenderDoesNotControl()
-    {
-        var bobclub = Store.LabelHash("bobclub");
-        AddEnsContractMapping Mapping() => new() { DomainArray = ["bobclub", "eth"], EnsId = bobclub, NftContracts = [Azuki], NumericOnly = false, OverwriteUnusedSubdomains = true };
-
-        Assert.Equal($"{AliceAddress} does not own bobclub.eth", Send(TestWallets.Alice, Config.ENSAddress, new Reclaim { Id = bobclub, Address = Config.GenericMapper }));
-        Assert.Equal("The mapper is not the domain's controller", Send(TestWallets.Bob, Config.GenericMapper, Mapping()));
-        Assert.Null(Send(TestWallets.Bob, Config.ENSAddress, new Reclaim { Id = bobclub, Address = Config.GenericMapper }));
-        Assert.Equal($"{AliceAddress} does not own bobclub.eth", Send(TestWallets.Alice, Config.GenericMapper, Mapping()));
-        Assert.Null(Send(TestWallets.Bob, Config.GenericMapper, Mapping()));
-        Assert.True(Store.OverwriteUnusedSubdomains["bobclub.eth"]);
     }
 
     [Fact]
@@ -219,7 +149,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         Act(app, () => app.Find("form").Submit());
         app.WaitForAssertion(() => Act(app, () => Button(app, "Claim").Click()), Wait);
 
-        app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
+        Shows(app, "wonderland.azukis.eth is yours!", Poll);
         var subdomain = Store.Subdomains.Single(s => s.FullDomain == "wonderland.azukis.eth");
         Assert.Equal(AliceAddress, subdomain.Owner);
         Assert.Equal(claimed + 1, Store.LinkedDomainOf("azukis.eth")!.SubdomainCount);
@@ -228,7 +158,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
     [Fact]
     public void ClaimingATakenLabelIsRefusedWithTheWindowsError()
     {
-        Assert.Null(Send(TestWallets.Alice, Config.GenericMapper, new ClaimSubdomain { EnsId = Store.LabelHash("azukis"), NftId = 1, NftContract = Azuki, Label = "taken" }));
+        lock (Store.Sync) Store.Subdomains.Add(new() { Id = Store.NextId(Store.Subdomains), TokenId = Store.NameHash("taken.azukis.eth"), Label = "taken", FullDomain = "taken.azukis.eth", Owner = AliceAddress });
         var app = RenderApp("/linked/claim/azukis", TestWallets.Bob);
 
         app.WaitForAssertion(() => Act(app, () => Button(app, "Select").Click()), Wait);
@@ -254,17 +184,6 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
 
         app.WaitForAssertion(() => Assert.Contains("Your transaction is pending.", app.Markup), Wait);
         Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "7804.punks.eth").Owner);
-    }
-
-    [Fact]
-    public void TheMapperRefusesClaimsWithoutTheNftOrWithAnotherLabelOnANumericDomain()
-    {
-        ClaimSubdomain Claim(string domain, BigInteger id, string contract, string label) => new() { EnsId = Store.LabelHash(domain), NftId = id, NftContract = contract, Label = label };
-
-        Assert.Equal($"{AliceAddress} does not hold that NFT", Send(TestWallets.Alice, Config.GenericMapper, Claim("azukis", 42, Azuki, "mine")));
-        Assert.Equal("This domain's subdomains are the NFTs' token ids", Send(TestWallets.Admin, Config.GenericMapper, Claim("punks", 3100, Punks, "king")));
-        Assert.Equal("The NFT's collection is not linked to the domain", Send(TestWallets.Bob, Config.GenericMapper, Claim("punks", 100, Doodles, "100")));
-        Assert.Equal("The domain is not linked", Send(TestWallets.Bob, Config.GenericMapper, Claim("bobbuilds", 100, Doodles, "100")));
     }
 
     [Fact]

@@ -10,8 +10,6 @@ public partial class Store
     public List<string> EnsApprovals { get; set; } = new();
     /// <summary>The main contract's fee for wrapping a domain, in wei.</summary>
     public BigInteger DepositCost { get; set; } = BigInteger.Pow(10, 16);
-    /// <summary>The generic mapper's "overwrite unused subdomains" flag, by linked domain name.</summary>
-    public Dictionary<string, bool> OverwriteUnusedSubdomains { get; set; } = new();
 
     /// <summary>The .eth name with that token id (label hash).</summary>
     public EnsName? FindEnsName(BigInteger tokenId) => EnsNames.FirstOrDefault(e => LabelHash(e.Name[..^4]) == tokenId);

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using AngleSharp.Dom;
 using Bunit;
-using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Telerik.DataSource;
 using ZenmeLin.ApiClient;
@@ -29,9 +28,6 @@ public class AdminTests(ApiFactory api) : AppTestContext(api)
         Go(app, url);
         return app;
     }
-
-    private void Go(IRenderedComponent<App> app, string url)
-        => app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo(url));
 
     private static void Click(IRenderedComponent<App> app, string text, Func<IElement>? within = null)
         => app.WaitForAssertion(() => Button(app, text, within?.Invoke()).Click(), Wait);

@@ -69,6 +69,10 @@ public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
         return app;
     }
 
+    /// <summary>Navigates the rendered app, as a link would.</summary>
+    protected void Go(IRenderedComponent<App> app, string url)
+        => app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo(url));
+
     /// <summary>The last .btn button (not a wizard's or tab strip's step), within the element if given, whose text is exactly that.</summary>
     protected static IElement Button(IRenderedComponent<App> app, string text, IElement? within = null)
         => (within?.QuerySelectorAll("button.btn") ?? app.FindAll("button.btn")).Last(b => b.TextContent.Trim() == text);

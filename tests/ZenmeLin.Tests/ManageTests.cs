@@ -1,6 +1,5 @@
 using AngleSharp.Dom;
 using Bunit;
-using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Nethereum.Signer;
 using ZenmeLin.BlazorWasm;
@@ -72,7 +71,7 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
 
         app.WaitForAssertion(() => Assert.Contains("You have no wrapped domains yet.", app.Markup), Wait);
         app.WaitForAssertion(() => Assert.Contains("Ξ 0.00", app.Find("#primary-funds").TextContent), Wait);
-        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/manage/subdomains"));
+        Go(app, "/manage/subdomains");
         app.WaitForAssertion(() => Assert.Contains("You own no subdomains yet.", app.Markup), Wait);
     }
 

@@ -60,8 +60,8 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         Assert.Equal(Config.WhitelistRegistrationRules, domain.RegistrationRules, StringComparer.OrdinalIgnoreCase);
         Assert.Equal((BobAddress, 0.1m), (domain.Owner, domain.WhitelistMintPrice));
         // Its allowlist page offers the owner the type selection: no type chosen yet.
-        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/manage/wrapped/whitelist/bobbuilds"));
-        app.WaitForAssertion(() => Assert.Contains("Whitelist Type", app.Markup), Wait);
+        Go(app, "/manage/wrapped/whitelist/bobbuilds");
+        Shows(app, "Whitelist Type");
     }
 
     [Fact]
@@ -157,7 +157,7 @@ public class WrapLinkClaimTests(ApiFactory api) : AppTestContext(api)
         Assert.Equal(claimed + 1, Store.LinkedDomainOf("azukis.eth")!.SubdomainCount);
 
         // The claiming wallet's subdomains page lists it, with the default image.
-        app.InvokeAsync(() => Services.GetRequiredService<NavigationManager>().NavigateTo("/manage/subdomains"));
+        Go(app, "/manage/subdomains");
         app.WaitForAssertion(() => Assert.Contains("https:...oQnr1D", app.FindAll(".card").Single(c => c.TextContent.Contains("wonderland.azukis.eth")).TextContent), Wait);
     }
 

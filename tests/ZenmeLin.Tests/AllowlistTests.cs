@@ -59,8 +59,11 @@ public class AllowlistTests(ApiFactory api) : AppTestContext(api)
     public void OwnerChoosesLabelsAndSwitchesBackOnlyAfterConfirming()
     {
         var domain = NewDomain(AliceAddress);
-        var app = Open(domain, TestWallets.Alice);
-        Shows(app, "Whitelist Type");
+        // Coming from another domain's allowlist page, which the page's component is reused for.
+        var app = Open(NewDomain(AliceAddress, WhitelistType.Labelled), TestWallets.Alice);
+        Shows(app, "Each entry gives one address the right to mint one chosen label.");
+        Go(app, $"/manage/wrapped/whitelist/{domain.Label}");
+        Shows(app, "Get Started");
 
         app.FindAll("button").First(b => b.TextContent.Contains("Get Started")).Click(); // the cards are Labels, then Max Quantity
         Shows(app, "Each entry gives one address the right to mint one chosen label.");

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using System.Net;
 using ZenmeLin.BlazorWasm;
 using ZenmeLin.BlazorWasm.Features.Stores;
 using ZenmeLin.Common.Enums;
@@ -39,12 +40,15 @@ public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
     /// <summary>Long enough for a window's 10 s poll to see its transaction.</summary>
     protected static readonly TimeSpan Poll = TimeSpan.FromSeconds(30);
 
+    /// <summary>API methods (the route's last part) whose next call answers 500, once each.</summary>
+    protected readonly FailOnce Failures = new();
+
     protected AppTestContext(ApiFactory api)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
         var configuration = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
         Services.AddSingleton<IConfiguration>(configuration);
-        Services.AddSingleton(api.CreateClient());
+        Services.AddSingleton(api.CreateDefaultClient(Failures));
         Services.AddSingleton<IWebAssemblyHostEnvironment, TestHostEnvironment>();
         Services.AddAppServices(configuration);
     }
@@ -85,6 +89,21 @@ public abstract class AppTestContext : BunitContext, IClassFixture<ApiFactory>
 
     protected static void Shows(IRenderedComponent<App> app, string text, TimeSpan? wait = null)
         => app.WaitForAssertion(() => Assert.Contains(text, app.Markup), wait ?? Wait);
+
+    protected sealed class FailOnce : DelegatingHandler
+    {
+        private readonly HashSet<string> _methods = new();
+
+        public void Add(string method) { lock (_methods) _methods.Add(method); }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            lock (_methods)
+                if (_methods.Remove(request.RequestUri!.Segments.Last()))
+                    return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
+            return base.SendAsync(request, cancellationToken);
+        }
+    }
 
     private sealed class TestHostEnvironment : IWebAssemblyHostEnvironment
     {

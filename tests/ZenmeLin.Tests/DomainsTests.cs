@@ -1,10 +1,12 @@
 extern alias ApiServer;
 using AngleSharp.Dom;
 using Bunit;
+using Fluxor;
 using Microsoft.Extensions.DependencyInjection;
 using Nethereum.Signer;
 using Nethereum.Web3;
 using ZenmeLin.BlazorWasm;
+using ZenmeLin.BlazorWasm.Features.Stores.WalletActions;
 using ZenmeLin.Common.Enums;
 using Store = ApiServer::ApiServer.Store;
 
@@ -36,6 +38,13 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
             var button = app.FindAll(scope + " button").First(b => b.TextContent.Trim().StartsWith(text));
             if (button.GetAttribute("type") == "submit") button.Closest("form")!.Submit(); else button.Click();
         });
+    }
+
+    /// <summary>Dispatches the access level again, as a new sign-in does, while the window shows its pending mint.</summary>
+    private void SignInAgainWhilePending(IRenderedComponent<App> app)
+    {
+        app.WaitForAssertion(() => Assert.Contains("View Transaction", app.Find(".modal").TextContent), Wait);
+        app.InvokeAsync(() => Services.GetRequiredService<IDispatcher>().Dispatch(new SetAccessLevel(Wallet.Value.AccessLevel)));
     }
 
     private static void TypeLabel(IRenderedComponent<App> app, string label)
@@ -78,6 +87,11 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
         Assert.Contains("apes.eth", app.FindAll(".domain-card").Single(c => c.QuerySelector("h3")!.TextContent.Trim() == "Owner").TextContent);
         Assert.Contains("01-Jan-2028", app.Markup);
         Assert.Contains("Register Subdomain", app.Markup);
+
+        // Another domain's page reuses the component.
+        Go(app, "/domains/vitalikfans");
+        Shows(app, "alice.vitalikfans.eth");
+        Assert.DoesNotContain("king.apes.eth", app.Markup);
     }
 
     [Theory]
@@ -129,6 +143,7 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
         app.Find(".modal input").Input(BobAddress);
         app.Find(".modal input").Change(BobAddress);
         Press(app, ".modal", "Register");
+        SignInAgainWhilePending(app);
 
         app.WaitForAssertion(() => Assert.Contains("The subdomain has been registered.", app.Markup), Poll);
         Assert.Equal(BobAddress, Store.Subdomains.Single(s => s.FullDomain == "gift.vitalikfans.eth").Owner);
@@ -167,6 +182,16 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
     }
 
     [Fact]
+    public void WhenTheLabelsCannotBeCheckedTheFirstIsStillSelectedToRegister()
+    {
+        Failures.Add("CheckEnsAvailableBulk");
+        var app = DomainPage("vitalikfans", TestWallets.Bob);
+
+        Shows(app, "There was an issue checking the availability of your domains");
+        Assert.False(app.FindAll("main button").Single(b => b.TextContent.Contains("Register bob.vitalikfans.eth")).HasAttribute("disabled"));
+    }
+
+    [Fact]
     public void AMaxQuantityWalletMintsALabelOfItsChoiceAndItsCountDrops()
     {
         var app = DomainPage("pixelpets", TestWallets.Alice);
@@ -175,7 +200,9 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
         Press(app, "main form", "Register");
         app.WaitForAssertion(() => Assert.Contains("Ξ 0.01", app.Find(".modal").TextContent), Wait);
         Press(app, ".modal", "Register");
+        SignInAgainWhilePending(app);
 
+        app.WaitForAssertion(() => Assert.Contains("The subdomain has been registered.", app.Markup), Poll);
         app.WaitForAssertion(() => Assert.Contains("You have 2 remaining mints of 3 total.", app.Markup), Poll);
         Assert.Equal(AliceAddress, Store.Subdomains.Single(s => s.FullDomain == "mypet.pixelpets.eth").Owner);
     }

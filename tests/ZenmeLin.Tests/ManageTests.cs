@@ -176,8 +176,11 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Assert.Contains("The royalty must be a value between 0% and 10%", app.Find(".modal").TextContent), Wait);
 
         app.WaitForElement(".modal input[type=range]").Change("8");
+        // The first status check fails; the window goes on checking.
+        Failures.Add("GetTokenInfos");
         Submit(app);
 
+        Shows(app, "There was an issue checking your transaction status", Poll);
         app.WaitForAssertion(() => Assert.Equal("8%", Cell(app, "alicestudio.eth", "Royalty")), Poll);
     }
 

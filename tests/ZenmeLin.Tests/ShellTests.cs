@@ -1,4 +1,5 @@
 using Bunit;
+using ZenmeLin.BlazorWasm.Features.Components;
 using ZenmeLin.Common.Enums;
 
 namespace ZenmeLin.Tests;
@@ -13,6 +14,21 @@ public class ShellTests(ApiFactory api) : AppTestContext(api)
         app.WaitForAssertion(() => Assert.Contains("All rights reserved", app.Markup), Wait);
         Assert.Contains("href=\"/domains\"", app.Find("nav").OuterHtml);
         Assert.Contains("Browse Domains", app.Markup);
+    }
+
+    [Fact]
+    public void ContentWhoseFetchFailedIsFetchedWhenAskedForAgain()
+    {
+        var app = RenderApp();
+        app.WaitForAssertion(() => Assert.Contains("All rights reserved", app.Markup), Wait);
+        Failures.Add("GetContentByKeys");
+
+        var skeleton = Render<ContentSkeleton>(p => p.Add(s => s.Key, "DomainViewErrorLoading"));
+        Shows(app, "There was an issue retrieving some contents for the page");
+        Assert.DoesNotContain("This domain could not be loaded.", skeleton.Markup);
+
+        skeleton.Render();
+        skeleton.WaitForAssertion(() => Assert.Contains("This domain could not be loaded.", skeleton.Markup), Wait);
     }
 
     [Fact]

@@ -52,14 +52,14 @@ public abstract class ContentRetrieverBase : FluxorComponent
 
         if (firstRender)
         {
+            // Set before the first fetch, so a key requested while it runs is fetched on its own
+            // rather than left waiting in the queue.
+            _hasRendered = true;
             // The first render flushes every key queued so far; StateHasChanged then redraws with
             // the dispatched content.
             await GetContent();
 
             StateHasChanged();
-            // Set only after the first fetch, so requests made while it runs are queued and not
-            // fetched on their own.
-            _hasRendered = true;
         }
     }
 
@@ -104,21 +104,26 @@ public abstract class ContentRetrieverBase : FluxorComponent
     {
         if (ContentRequests.Any())
         {
-            var result = await ApiClient.GetContentByKeys(ContentRequests.ToList());
+            var keys = ContentRequests.ToList();
+            var result = await ApiClient.GetContentByKeys(keys);
 
             if (result.Success)
             {
-                // Keys the server returned leave the queue; any left over were not found and raise
-                // the warning below. On failure the whole queue stays for the next fetch.
+                // Keys the server returned leave the queue; any sent key left over was not found
+                // and raises the warning below. Keys queued while this fetch ran are not judged here.
                 ContentRequests.RemoveWhere(x => result.Result.Any(y => y.Key == x));
                 
                 Dispatcher.Dispatch(new AddContents(result.Result));
 
-                if(ContentRequests.Any())
+                if(keys.Any(ContentRequests.Contains))
                     Dispatcher.Dispatch(new Notify("warning", "Unable to load some content on the page"));
             }
             else
+            {
+                // The sent keys leave the queue, so a later request for them fetches again.
+                ContentRequests.ExceptWith(keys);
                 Dispatcher.Dispatch(new Notify("error", $"There was an issue retrieving some contents for the page: {result.ErrorMessage}"));
+            }
         }
     }
 

@@ -67,6 +67,7 @@ public partial class ClaimSubdomain : FluxorComponent
 
         SubscribeToAction<SetSelectedAccount>(action => OnSetSelectedAccount(action.SelectedAccount));
         SubscribeToAction<SetSelectedChain>(action => OnSetSelectedChain(action.SelectedChain));
+        SubscribeToAction<SetEnabled>(action => OnSetEnabled(action.Enabled));
         SubscribeToAction<SetSigned>(action => OnSetSigned(action.Signed));
 
         // Puts the visitor on step 1 at once if the wallet is already enabled, signed and on the

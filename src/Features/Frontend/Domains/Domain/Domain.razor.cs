@@ -72,9 +72,14 @@ public partial class Domain
 
     #endregion
 
-    protected override void OnInitialized()
+    /// <summary>
+    /// Runs on each new DomainName, so moving from one domain page to another loads the new domain.
+    /// </summary>
+    protected override void OnParametersSet()
     {
-        base.OnInitialized();
+        base.OnParametersSet();
+        // Cleared so a failed load never leaves the previous domain on the page.
+        TokenInfo = null;
         var ensUtil = new EnsUtil();
         // The token id is the ENS label hash of the bare name (no ".eth"), parsed from hex into an
         // unsigned BigInteger.

@@ -138,7 +138,7 @@ public class SetControllerPane : ComponentBase
 		builder.AddMarkupContent(54, "\n\n");
 
 		// The timer is always in the tree, but it only runs while a hash exists. Clearing
-		// TransactionHash on success or on a failed lookup stops it at the next render.
+		// TransactionHash on success stops it at the next render.
 		builder.OpenComponent<AdvancedTimer>(55);
 		builder.AddAttribute(56, "OnIntervalElapsed", EventCallback.Factory.Create<ulong>(this, Check));
 		// 10000 ms for 100 runs gives at most about 1000 seconds, roughly 16.7 minutes, of
@@ -243,9 +243,7 @@ public class SetControllerPane : ComponentBase
 		else
 		{
 			_dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {controllerResult.ErrorMessage}"));
-			// A failed lookup drops the hash. This stops polling and brings back the Set
-			// Controller button, so the user can send again.
-			TransactionHash = null;
+			// The hash is kept, so the timer checks again on its next tick.
 			StateHasChanged();
 		}
 	}

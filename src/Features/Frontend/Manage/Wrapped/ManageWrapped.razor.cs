@@ -428,10 +428,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             else
             {
                 _dispatcher.Dispatch(new UIActions.Notify("error", $"Encountered an error checking your transaction result: {result.ErrorMessage}", default(string), true, true, 15000));
-                // Clearing the hash disables the timer, so one failed balance check stops all
-                // further polling; the Withdraw button comes back enabled.
-                TransactionPending = false;
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

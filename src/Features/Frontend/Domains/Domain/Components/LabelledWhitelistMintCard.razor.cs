@@ -40,6 +40,10 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
 
         private string SelectedEntry { get; set; }
 
+        /// <summary>
+        /// Counts the loads begun, so a load overtaken by a newer one drops its answers.
+        /// </summary>
+        private int LoadCount { get; set; }
 
         private IEnumerable<LabelledWhitelistEntryExt> AvailableEntries => this.Entries?.Where(x => x.Available);
 
@@ -69,6 +73,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 _walletState.Value.Signed &&
                 _walletState.Value.AccessLevel.HasFlag(AccessLevel.VerifiedAddress))
             {
+                var load = ++LoadCount;
                 Loading = true;
                 // Cleared first so a stale list or selection never shows against a new account
                 // while loading.
@@ -76,6 +81,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 SelectedEntry = null;
                 StateHasChanged();
                 var result = await this._authenticatedApiClient.GetFinalLabelledWhitelistEntriesForAddressAndDomain(this.Domain.Id);
+                if (load != LoadCount)
+                    return;
                 if (result.Success)
                 {
 
@@ -85,11 +92,13 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                         // again to read the bulk result.
                         var labels = result.Result.Select(x => $"{x.Label}.{this.Domain.Label}");
                         var availabilityResult = await this._authenticatedApiClient.CheckEnsAvailableBulk(labels);
+                        if (load != LoadCount)
+                            return;
                         if (availabilityResult.Success)
                         {
-                            // Indexing throws if the availability result lacks a key for any
-                            // label, so the service must answer for every label sent.
-                            this.Entries = result.Result.ConvertAll(x => new LabelledWhitelistEntryExt(x, availabilityResult.Result[$"{x.Label}.{this.Domain.Label}"]));
+                            // A label the service did not answer for counts as available, as when
+                            // the whole check fails below.
+                            this.Entries = result.Result.ConvertAll(x => new LabelledWhitelistEntryExt(x, availabilityResult.Result.GetValueOrDefault($"{x.Label}.{this.Domain.Label}", true)));
                             if (AvailableEntries == null ||
                                 AvailableEntries.Count(x => x.Available) == 0)
                             {
@@ -109,6 +118,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                             // When the availability check fails, every entry is treated as
                             // available so the user can still try; registration may then fail.
                             this.Entries = result.Result.ConvertAll(x => new LabelledWhitelistEntryExt(x, true));
+                            // Selects the first label, as the markup shows it selected.
+                            SelectedEntry = AvailableEntries.First().Label;
                             _dispatcher.Dispatch(new Notify("warning", $"There was an issue checking the availability of your domains, so some may not be available: {availabilityResult.ErrorMessage}", null, true, true, 15000));
                         }
                     }

@@ -278,7 +278,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             builder.AddAttribute(119, "Occurring", Times.Exactly(100));
             builder.AddAttribute(120, "AutoStart", false);
             // The timer runs only while a transaction hash is held. Every path that clears the
-            // hash (Refresh, a failed check, a completed mint) also stops polling.
+            // hash (Refresh, a completed mint) also stops polling.
             builder.AddAttribute(121, "IsEnabled", TransactionHash != null);
             builder.CloseComponent();
         }
@@ -311,8 +311,10 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                         // Access-level changes, such as connecting or switching account, reload
                         // the price and proofs. The not-on-whitelist error is suppressed here so
                         // an account that is not whitelisted just closes the window quietly
-                        // without raising a notification.
-                        Refresh(suppressProofsErrorForNotOnWhitelist: true);
+                        // without raising a notification. A mint with the wallet or pending is
+                        // left to finish, since the reload would drop its hash.
+                        if (!TransactionWithUser && TransactionHash == null)
+                            Refresh(suppressProofsErrorForNotOnWhitelist: true);
                     }
                 );
                 HasSubscribed = true;
@@ -460,9 +462,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             else
             {
                 _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + checkResponse.ErrorMessage, CloseAfter: 15000));
-                // Clearing the hash disables the timer on the next render and brings the form
-                // back, so a failed status check ends polling rather than retrying.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

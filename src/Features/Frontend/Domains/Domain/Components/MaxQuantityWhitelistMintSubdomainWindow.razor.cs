@@ -355,8 +355,10 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 {
                     // When the access level changes, for example after the wallet finishes
                     // authenticating, the data is reloaded. In this case, the "no whitelist entry"
-                    // error is not shown as a notification.
-                    _ = Refresh(true);
+                    // error is not shown as a notification. A mint with the wallet or pending is
+                    // left to finish, since the reload would drop its hash.
+                    if (!TransactionWithUser && TransactionHash == null)
+                        _ = Refresh(true);
                 });
                 HasSubscribed = true;
             }
@@ -502,9 +504,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 else
                 {
                     _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + responseAvailability.ErrorMessage, null, true, true, 15000));
-                    // On a failed status check the hash is cleared, which disables the timer and
-                    // leaves the pending view. The form is then shown again rather than retrying.
-                    TransactionHash = null;
+                    // The hash is kept, so the timer checks again on its next tick.
                     StateHasChanged();
                 }
             }

@@ -84,8 +84,8 @@ public class MintSubdomainWindow : ComponentBase
         builder.AddAttribute(103, "IntervalInMilisec", 10000d);
         builder.AddAttribute(104, "Occurring", Times.Exactly(100));
         builder.AddAttribute(105, "AutoStart", false);
-        // The poll timer is enabled only after a transaction hash exists. Success, a failed check,
-        // or a new Show sets the hash to null, which stops it.
+        // The poll timer is enabled only after a transaction hash exists. Success or a new Show
+        // sets the hash to null, which stops it.
         builder.AddAttribute(106, "IsEnabled", TransactionHash != null);
         builder.CloseComponent();
     }
@@ -342,10 +342,7 @@ public class MintSubdomainWindow : ComponentBase
         else
         {
             _dispatcher.Dispatch(new Notify("error", $"There was an error checking the status of your transaction: {availableResult.ErrorMessage}"));
-            // On a failed status check, clearing the hash turns the timer off and leaves the
-            // pending panel. There is no retry; the window falls back to the available or
-            // unavailable view.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

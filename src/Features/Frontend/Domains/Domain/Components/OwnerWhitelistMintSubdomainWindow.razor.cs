@@ -114,7 +114,10 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
         {
             SubscribeToAction<SetAccessLevel>(action =>
             {
-                Refresh();
+                // A mint with the wallet or pending is left to finish, since the reload would drop
+                // its hash.
+                if (!TransactionWithUser && TransactionHash == null)
+                    Refresh();
             });
 
             HasSubscribed = true;
@@ -247,9 +250,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
         else
         {
             _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + statusResult.ErrorMessage, CloseAfter: 15 * 1000));
-            // Clearing the hash disables the timer, so a failed status check stops polling instead
-            // of retrying.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
             return;
         }

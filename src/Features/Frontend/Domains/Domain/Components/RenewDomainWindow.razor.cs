@@ -42,11 +42,10 @@ public class RenewDomainWindow : ComponentBase
     private string? TransactionHash { get; set; }
     private int MinDays { get; set; }
     /// <summary>
-    /// Integer division plus one always rounds up to the next whole year, even for exact multiples.
-    /// For example, 28 days gives 1 year, 365 gives 2 and 730 gives 3. This keeps the year minimum
-    /// covering at least MinDays.
+    /// Rounds up to whole years, so the year minimum covers at least MinDays: 28 days gives 1 year,
+    /// 365 gives 1, 366 gives 2 and 730 gives 2.
     /// </summary>
-    private int MinYears { get { return (MinDays / 365) + 1; } }
+    private int MinYears { get { return ((MinDays - 1) / 365) + 1; } }
     private BigInteger? Cost { get; set; }
     private RenewDomainModel RenewDomainModel { get; set; }
     private EditContext EditContext { get; set; }
@@ -511,9 +510,7 @@ public class RenewDomainWindow : ComponentBase
         {
             _dispatcher.Dispatch(new Notify(ThemeColor: "error", Text: $"There was an error checking the status of your transaction: {getInfoResult.ErrorMessage}"));
 
-            // Clearing the hash disables the timer and returns to the form with Cost still set, so
-            // the user can retry or change the duration.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

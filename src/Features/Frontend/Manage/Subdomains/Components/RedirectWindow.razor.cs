@@ -147,12 +147,10 @@ public partial class RedirectWindow
         }
         else
         {
-            // A failed lookup clears the hash, which stops polling and returns to the form,
-            // although the transaction may still be mined.
+            // The hash is kept, so the timer checks again on its next tick.
             _dispatcher.Dispatch(new Notify("error", "There was an issue checking your transaction status: " +
                                                      checkTransaction.ErrorMessage));
             
-            TransactionHash = null;
             StateHasChanged();
         }
     }

@@ -103,9 +103,7 @@ public partial class ReverseResolveWindow : FluxorComponent
         else
         {
             _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {reverse.ErrorMessage}"));
-            // Clearing the hash disables the timer and returns to the submit view, so a failed
-            // lookup stops polling instead of repeating the error every tick.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

@@ -62,8 +62,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             builder.AddAttribute(72, "IntervalInMilisec", 10000d);
             builder.AddAttribute(73, "Occurring", Times.Exactly(100));
             builder.AddAttribute(74, "AutoStart", false);
-            // The timer runs only while a transaction hash is held. Clearing TransactionHash, on
-            // success or on a failed check, stops the polling.
+            // The timer runs only while a transaction hash is held. Clearing TransactionHash on
+            // success stops the polling.
             builder.AddAttribute(75, "IsEnabled", TransactionHash != null);
             builder.CloseComponent();
         }
@@ -270,9 +270,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             else
             {
                 _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {result.ErrorMessage}"));
-                // Dropping the hash also switches the content back to the info view. That
-                // re-enables the Close Sale button so the owner can resubmit.
-                TransactionHash = null; 
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

@@ -155,7 +155,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             builder.AddAttribute(73, "Occurring", Times.Exactly(100));
             builder.AddAttribute(74, "AutoStart", false);
             // Polling runs only while a transaction hash is held; clearing TransactionHash on
-            // success or on a failed check disables the timer on the next render.
+            // success disables the timer on the next render.
             builder.AddAttribute(75, "IsEnabled", TransactionHash != null);
             builder.CloseComponent();
         }
@@ -242,9 +242,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             else
             {
                 _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {result.ErrorMessage}"));
-                // A backend failure abandons polling rather than retrying; the user can submit
-                // again from the info view.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

@@ -401,11 +401,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                 _dispatcher.Dispatch(new Notify("error",
                     "There was an issue checking your transaction status: " +
                     redirectCheck.ErrorMessage, null, true, true, 15000));
-                // On a lookup error the hash is dropped, which stops any more checks. The dialog
-                // then goes back to the form view instead of retrying. A failed lookup is not the
-                // same as the address not having changed yet: in that case nothing happens and the
-                // next tick checks again.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
            

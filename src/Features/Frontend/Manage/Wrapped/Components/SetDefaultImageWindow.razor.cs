@@ -310,10 +310,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             else
             {
                 _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {apiResult.ErrorMessage}"));
-                // A failed status query abandons tracking: clearing the hash disables the timer
-                // and returns the window to the form. The transaction itself may still confirm
-                // later.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

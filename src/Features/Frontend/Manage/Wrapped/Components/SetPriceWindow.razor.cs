@@ -364,9 +364,7 @@ public class SetPriceWindow : ComponentBase
         else
         {
             _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {response.ErrorMessage}"));
-            // A failed lookup abandons tracking. Clearing the hash stops the timer and returns the
-            // window to the form, even though the transaction may still be mined.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

@@ -94,7 +94,7 @@ public class SetRoyaltyWindow : ComponentBase
         // component first renders.
         builder.AddAttribute(105, "AutoStart", false);
         // The timer runs only while a transaction hash is held. Clearing TransactionHash after
-        // success, after a failed status query, or in Open stops the polling.
+        // success or in Open stops the polling.
         builder.AddAttribute(106, "IsEnabled", TransactionHash != null);
         builder.CloseComponent();
     }
@@ -335,9 +335,7 @@ public class SetRoyaltyWindow : ComponentBase
         else
         {
             _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {infoResult.ErrorMessage}"));
-            // A failed status query drops the hash. That stops the timer and shows the form again,
-            // so the user can resubmit instead of waiting on a poll that has ended.
-            TransactionHash = null!;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

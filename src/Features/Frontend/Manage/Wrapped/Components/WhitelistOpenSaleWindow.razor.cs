@@ -112,9 +112,7 @@ public partial class WhitelistOpenSaleWindow
         else
         {
             _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {tokenInfoResult.ErrorMessage}"));
-            // Clearing the hash stops polling after a failed lookup and drops the dialog back to
-            // the Open Sale form so the user can retry.
-            TransactionHash = null;
+            // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
         }
     }

@@ -115,9 +115,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             else
             {
                 _dispatcher.Dispatch(new Notify(ThemeColor: "error", Text: $"There was an issue checking your transaction status: {getPriceResult.ErrorMessage}"));
-                // Clearing the hash disables the timer, so one failed check stops polling and
-                // brings back the form.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }                    
         }

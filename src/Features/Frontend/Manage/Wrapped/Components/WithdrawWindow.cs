@@ -179,8 +179,8 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             // Check compares against the same 100, so both numbers must change together.
             builder.AddAttribute(73, "Occurring", Times.Exactly(100));
             builder.AddAttribute(74, "AutoStart", false);
-            // The timer runs only while there is a hash to watch. Clearing TransactionHash,
-            // whether on success or on a failed check, stops further polling.
+            // The timer runs only while there is a hash to watch. Clearing TransactionHash on
+            // success stops further polling.
             builder.AddAttribute(75, "IsEnabled", TransactionHash != null);
             builder.CloseComponent();
         }
@@ -272,9 +272,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
             else
             {
                 _dispatcher.Dispatch(new Notify("error", $"There was an issue checking your transaction status: {tokenInfoResult.ErrorMessage}"));
-                // An API failure drops the hash, which disables the timer and returns to the
-                // confirm form instead of retrying.
-                TransactionHash = null;
+                // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }
         }

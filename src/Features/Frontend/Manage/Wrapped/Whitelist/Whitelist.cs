@@ -146,10 +146,12 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist
         protected override void OnParametersSet()
         {
             base.OnParametersSet();
-            // Loads only once. A later parameter change with a new DomainLabel keeps the domain
-            // already loaded.
-            if(Domain == null)
+            // Loads on first use and again when DomainLabel names another domain, so the page never
+            // manages the previous domain's whitelist.
+            if(Domain == null || !string.Equals(Domain.Label, DomainLabel, StringComparison.OrdinalIgnoreCase))
             {
+                // Cleared so the views of the previous domain leave while the new one loads.
+                Domain = null;
                 // Not awaited. GetDomain calls StateHasChanged itself once the result arrives.
                 GetDomain();
             }

@@ -67,7 +67,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             {
                 content.OpenComponent<TelerikButton>(10);
                 content.AddAttribute(11, "ThemeColor", "primary");
-                content.AddAttribute(12, "Icon", (object)"fa-duotone fa-arrows-rotate");
+                content.AddAttribute(12, "Icon", "fa-duotone fa-arrows-rotate");
                 content.AddAttribute(13, "Class", "m-1");
                 content.AddAttribute(14, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Refresh));
                 content.AddAttribute(15, "Enabled", !Loading);
@@ -110,7 +110,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
                             content.OpenComponent<TelerikButton>(32);
                             content.AddAttribute(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, WithdrawPrimaryFunds));
                             content.AddAttribute(34, "ThemeColor", "primary");
-                            content.AddAttribute(35, "Icon", (object)"fa-duotone fa-money-from-bracket");
+                            content.AddAttribute(35, "Icon", "fa-duotone fa-money-from-bracket");
                             content.AddAttribute(36, "Class", "ms-3");
                             // Disabled while the wallet prompt is open, so a second withdrawal
                             // cannot be started on top of the first.

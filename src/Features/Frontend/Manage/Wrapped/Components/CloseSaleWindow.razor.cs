@@ -102,7 +102,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                 builder.AddAttribute(23, "class", "ms-auto");
                 builder.OpenComponent<TelerikButton>(24);
                 builder.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-                builder.AddAttribute(26, "Icon", (object)"fa-solid fa-square-xmark");
+                builder.AddAttribute(26, "Icon", "fa-solid fa-square-xmark");
                 builder.AddAttribute(27, "ThemeColor", "error");
                 builder.AddAttribute(28, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(29, "Cancel")));
                 builder.CloseComponent();
@@ -141,7 +141,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
 
                 builder.OpenComponent<TelerikButton>(53);
                 builder.AddAttribute(54, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
-                builder.AddAttribute(55, "Icon", (object)"fa-duotone fa-sign-hanging");
+                builder.AddAttribute(55, "Icon", "fa-duotone fa-sign-hanging");
                 builder.AddAttribute(56, "ThemeColor", "success");
                 builder.AddAttribute(57, "Enabled", !TransactionPending);
                 builder.AddAttribute(58, "ChildContent", (RenderFragment)(content =>
@@ -161,7 +161,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
 
                 builder.OpenComponent<TelerikButton>(62);
                 builder.AddAttribute(63, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-                builder.AddAttribute(64, "Icon", (object)"fa-solid fa-square-xmark");
+                builder.AddAttribute(64, "Icon", "fa-solid fa-square-xmark");
                 // Cancel is disabled together with Close Sale while a submission awaits the
                 // wallet, so the window cannot be dismissed mid-prompt.
                 builder.AddAttribute(65, "Enabled", !TransactionPending);

@@ -71,7 +71,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                     content.AddAttribute(23, "class", "ms-auto");
                     content.OpenComponent<TelerikButton>(24);
                     content.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-                    content.AddAttribute(26, "Icon", (object)"fa-solid fa-square-xmark");
+                    content.AddAttribute(26, "Icon", "fa-solid fa-square-xmark");
                     content.AddAttribute(27, "ThemeColor", "error");
                     content.AddAttribute(28, "ChildContent", (RenderFragment)(button =>
                     {
@@ -117,7 +117,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                     content.AddAttribute(52, "class", "ms-auto");
                     content.OpenComponent<TelerikButton>(53);
                     content.AddAttribute(54, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
-                    content.AddAttribute(55, "Icon", (object)"fa-duotone fa-lock");
+                    content.AddAttribute(55, "Icon", "fa-duotone fa-lock");
                     content.AddAttribute(56, "ThemeColor", "success");
                     // Disabled while signing so a second click cannot start a duplicate lock
                     // transaction.
@@ -135,7 +135,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                     content.AddMarkupContent(61, "\n                    ");
                     content.OpenComponent<TelerikButton>(62);
                     content.AddAttribute(63, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-                    content.AddAttribute(64, "Icon", (object)"fa-solid fa-square-xmark");
+                    content.AddAttribute(64, "Icon", "fa-solid fa-square-xmark");
                     content.AddAttribute(65, "Enabled", !TransactionPending);
                     content.AddAttribute(66, "ThemeColor", "error");
                     content.AddAttribute(67, "ChildContent", (RenderFragment)(button =>

@@ -89,7 +89,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                     content.AddAttribute(23, "class", "ms-auto");
                     content.OpenComponent<TelerikButton>(24);
                     content.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-                    content.AddAttribute(26, "Icon", (object)"fa-solid fa-square-xmark");
+                    content.AddAttribute(26, "Icon", "fa-solid fa-square-xmark");
                     content.AddAttribute(27, "ThemeColor", "error");
                     content.AddAttribute(28, "ChildContent", (RenderFragment)(button => button.AddMarkupContent(29, "Cancel")));
                     content.CloseComponent();
@@ -172,7 +172,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
 
                         buttons.OpenComponent<TelerikButton>(76);
                         buttons.AddAttribute(77, "ButtonType", ButtonType.Submit);
-                        buttons.AddAttribute(78, "Icon", (object)"fa-duotone fa-file-image");
+                        buttons.AddAttribute(78, "Icon", "fa-duotone fa-file-image");
                         buttons.AddAttribute(79, "ThemeColor", "success");
                         buttons.AddAttribute(80, "Enabled", !TransactionPending);
                         buttons.AddAttribute(81, "ChildContent", (RenderFragment)(label =>
@@ -189,7 +189,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Components
                         buttons.OpenComponent<TelerikButton>(85);
                         buttons.AddAttribute(86, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
                         buttons.AddAttribute(87, "ButtonType", ButtonType.Button);
-                        buttons.AddAttribute(88, "Icon", (object)"fa-solid fa-square-xmark");
+                        buttons.AddAttribute(88, "Icon", "fa-solid fa-square-xmark");
                         buttons.AddAttribute(89, "Enabled", !TransactionPending);
                         buttons.AddAttribute(90, "ThemeColor", "error");
                         buttons.AddAttribute(91, "ChildContent", (RenderFragment)(label => label.AddMarkupContent(92, "Cancel")));

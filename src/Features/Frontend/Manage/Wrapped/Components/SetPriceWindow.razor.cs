@@ -119,7 +119,7 @@ public class SetPriceWindow : ComponentBase
             builder.AddAttribute(11, "class", "ms-auto");
             builder.OpenComponent<TelerikButton>(12);
             builder.AddAttribute(13, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-            builder.AddAttribute(14, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(14, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(15, "ThemeColor", "error");
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, "Cancel")));
             builder.CloseComponent();
@@ -221,7 +221,7 @@ public class SetPriceWindow : ComponentBase
 
         builder.OpenComponent<TelerikButton>(2);
         builder.AddAttribute(3, "ButtonType", ButtonType.Submit);
-        builder.AddAttribute(4, "Icon", (object)(OpenSale ? "fa-duotone fa-sign-hanging" : "fa-duotone fa-tags"));
+        builder.AddAttribute(4, "Icon", OpenSale ? "fa-duotone fa-sign-hanging" : "fa-duotone fa-tags");
         builder.AddAttribute(5, "ThemeColor", "success");
         builder.AddAttribute(6, "Enabled", !TransactionPending);
         builder.AddAttribute(7, "ChildContent", (RenderFragment)(content =>
@@ -241,7 +241,7 @@ public class SetPriceWindow : ComponentBase
         builder.OpenComponent<TelerikButton>(8);
         builder.AddAttribute(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
         builder.AddAttribute(10, "ButtonType", ButtonType.Button);
-        builder.AddAttribute(11, "Icon", (object)"fa-solid fa-square-xmark");
+        builder.AddAttribute(11, "Icon", "fa-solid fa-square-xmark");
         builder.AddAttribute(12, "Enabled", !TransactionPending);
         builder.AddAttribute(13, "ThemeColor", "error");
         builder.AddAttribute(14, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, "Cancel")));

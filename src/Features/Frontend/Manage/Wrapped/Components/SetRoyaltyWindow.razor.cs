@@ -119,7 +119,7 @@ public class SetRoyaltyWindow : ComponentBase
             content.AddAttribute(23, "class", "ms-auto");
             content.OpenComponent<TelerikButton>(24);
             content.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
-            content.AddAttribute(26, "Icon", (object)"fa-solid fa-square-xmark");
+            content.AddAttribute(26, "Icon", "fa-solid fa-square-xmark");
             content.AddAttribute(27, "ThemeColor", "error");
             content.AddAttribute(28, "ChildContent", (RenderFragment)(button =>
                 button.AddMarkupContent(29, "\n                        Cancel\n                    ")));
@@ -227,7 +227,7 @@ public class SetRoyaltyWindow : ComponentBase
 
         buttons.OpenComponent<TelerikButton>(83);
         buttons.AddAttribute(84, "ButtonType", ButtonType.Submit);
-        buttons.AddAttribute(85, "Icon", (object)"fa-duotone fa-crown");
+        buttons.AddAttribute(85, "Icon", "fa-duotone fa-crown");
         buttons.AddAttribute(86, "ThemeColor", "success");
         // Submit is disabled during signing to prevent a second transaction from a double click.
         buttons.AddAttribute(87, "Enabled", !TransactionPending);
@@ -248,7 +248,7 @@ public class SetRoyaltyWindow : ComponentBase
         buttons.OpenComponent<TelerikButton>(92);
         buttons.AddAttribute(93, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
         buttons.AddAttribute(94, "ButtonType", ButtonType.Button);
-        buttons.AddAttribute(95, "Icon", (object)"fa-solid fa-square-xmark");
+        buttons.AddAttribute(95, "Icon", "fa-solid fa-square-xmark");
         buttons.AddAttribute(96, "Enabled", !TransactionPending);
         buttons.AddAttribute(97, "ThemeColor", "error");
         buttons.AddAttribute(98, "ChildContent", (RenderFragment)(button =>

@@ -114,7 +114,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Compone
                         buttons.OpenElement(47, "div");
                         buttons.AddAttribute(48, "class", "ms-auto");
                         buttons.OpenComponent<TelerikButton>(49);
-                        buttons.AddAttribute(50, "Icon", (object)"fa-duotone fa-floppy-disk fa-swap-opacity");
+                        buttons.AddAttribute(50, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                         // Submit type routes the click through the form's validation, so the Save
                         // action cannot run on invalid input.
                         buttons.AddAttribute(51, "ButtonType", ButtonType.Submit);
@@ -125,7 +125,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Compone
                         buttons.AddAttribute(57, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                         // Button type keeps Cancel from submitting the form and triggering Save.
                         buttons.AddAttribute(58, "ButtonType", ButtonType.Button);
-                        buttons.AddAttribute(59, "Icon", (object)"fa-solid fa-square-xmark");
+                        buttons.AddAttribute(59, "Icon", "fa-solid fa-square-xmark");
                         buttons.AddAttribute(60, "ThemeColor", "error");
                         buttons.AddAttribute(61, "ChildContent", (RenderFragment)(text => text.AddContent(62, "Cancel")));
                         buttons.CloseComponent();

@@ -94,7 +94,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Compone
                         buttons.OpenElement(34, "div");
                         buttons.AddAttribute(35, "class", "ms-auto");
                         buttons.OpenComponent<TelerikButton>(36);
-                        buttons.AddAttribute(37, "Icon", (object)"fa-duotone fa-floppy-disk fa-swap-opacity");
+                        buttons.AddAttribute(37, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                         buttons.AddAttribute(38, "ButtonType", ButtonType.Submit);
                         buttons.AddAttribute(39, "ThemeColor", "success");
                         buttons.AddAttribute(40, "ChildContent", (RenderFragment)(text => text.AddContent(41, "Submit")));
@@ -102,7 +102,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped.Whitelist.Compone
                         buttons.OpenComponent<TelerikButton>(43);
                         buttons.AddAttribute(44, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                         buttons.AddAttribute(45, "ButtonType", ButtonType.Button);
-                        buttons.AddAttribute(46, "Icon", (object)"fa-solid fa-square-xmark");
+                        buttons.AddAttribute(46, "Icon", "fa-solid fa-square-xmark");
                         buttons.AddAttribute(47, "ThemeColor", "error");
                         buttons.AddAttribute(48, "ChildContent", (RenderFragment)(text => text.AddContent(49, "Cancel")));
                         buttons.CloseComponent();

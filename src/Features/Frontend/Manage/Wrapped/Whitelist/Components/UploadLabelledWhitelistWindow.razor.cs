@@ -192,7 +192,7 @@ public class UploadLabelledWhitelistWindow : ComponentBase
                     buttonsBuilder.OpenElement(78, "div");
                     buttonsBuilder.AddAttribute(79, "class", "ms-auto");
                     buttonsBuilder.OpenComponent<TelerikButton>(80);
-                    buttonsBuilder.AddAttribute(81, "Icon", (object)"fa-duotone fa-floppy-disk fa-swap-opacity");
+                    buttonsBuilder.AddAttribute(81, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                     buttonsBuilder.AddAttribute(82, "ButtonType", ButtonType.Submit);
                     buttonsBuilder.AddAttribute(83, "ThemeColor", "success");
                     buttonsBuilder.AddAttribute(84, "ChildContent", (RenderFragment)(submitBuilder =>
@@ -204,7 +204,7 @@ public class UploadLabelledWhitelistWindow : ComponentBase
                     buttonsBuilder.OpenComponent<TelerikButton>(87);
                     buttonsBuilder.AddAttribute(88, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                     buttonsBuilder.AddAttribute(89, "ButtonType", ButtonType.Button);
-                    buttonsBuilder.AddAttribute(90, "Icon", (object)"fa-solid fa-square-xmark");
+                    buttonsBuilder.AddAttribute(90, "Icon", "fa-solid fa-square-xmark");
                     buttonsBuilder.AddAttribute(91, "ThemeColor", "error");
                     buttonsBuilder.AddAttribute(92, "ChildContent", (RenderFragment)(cancelBuilder =>
                     {

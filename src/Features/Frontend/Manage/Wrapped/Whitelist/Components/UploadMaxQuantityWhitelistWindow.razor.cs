@@ -238,7 +238,7 @@ public class UploadMaxQuantityWhitelistWindow : ComponentBase
                     buttonsBuilder.AddAttribute(96, "class", "ms-auto");
 
                     buttonsBuilder.OpenComponent<TelerikButton>(97);
-                    buttonsBuilder.AddAttribute(98, "Icon", (object)"fa-duotone fa-floppy-disk fa-swap-opacity");
+                    buttonsBuilder.AddAttribute(98, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                     buttonsBuilder.AddAttribute(99, "ButtonType", ButtonType.Submit);
                     buttonsBuilder.AddAttribute(100, "ThemeColor", "success");
                     buttonsBuilder.AddAttribute(101, "ChildContent", (RenderFragment)(textBuilder =>
@@ -250,7 +250,7 @@ public class UploadMaxQuantityWhitelistWindow : ComponentBase
                     buttonsBuilder.OpenComponent<TelerikButton>(104);
                     buttonsBuilder.AddAttribute(105, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                     buttonsBuilder.AddAttribute(106, "ButtonType", ButtonType.Button);
-                    buttonsBuilder.AddAttribute(107, "Icon", (object)"fa-solid fa-square-xmark");
+                    buttonsBuilder.AddAttribute(107, "Icon", "fa-solid fa-square-xmark");
                     buttonsBuilder.AddAttribute(108, "ThemeColor", "error");
                     buttonsBuilder.AddAttribute(109, "ChildContent", (RenderFragment)(textBuilder =>
                     {

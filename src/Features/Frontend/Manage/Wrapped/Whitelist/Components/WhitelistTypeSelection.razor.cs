@@ -47,7 +47,7 @@ public class WhitelistTypeSelection : ComponentBase
 		// The loader overlays the cards while a selection request is in flight, driven by Loading.
 		builder.OpenComponent<TelerikLoaderContainer>(0);
 		builder.AddAttribute(1, "Visible", Loading);
-		builder.AddAttribute(2, "LoaderType", (object)LoaderType.ConvergingSpinner);
+		builder.AddAttribute(2, "LoaderType", LoaderType.ConvergingSpinner);
 		builder.AddAttribute(3, "Text", "Loading...");
 		builder.AddAttribute(4, "ThemeColor", "primary");
 		builder.CloseComponent();
@@ -69,7 +69,7 @@ public class WhitelistTypeSelection : ComponentBase
 		builder.AddMarkupContent(17, "<h2 b-kwuin823zn>\n                Whitelist Type\n            </h2>\n            ");
 		builder.OpenComponent<ContentSkeleton>(18);
 		builder.AddAttribute(19, "Key", "ManageDomainWhitelistTypeDescription");
-		builder.AddAttribute(20, "Quantity", (object)3);
+		builder.AddAttribute(20, "Quantity", 3);
 		builder.CloseComponent();
 		builder.CloseElement();
 		builder.AddMarkupContent(21, "\n        ");

@@ -290,7 +290,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
                 Domains = await EnrichTokenInfos(domainResult.Result);
             else
             {
-                _dispatcher.Dispatch(new UIActions.Notify("error", $"Error occured whilst retrieving your wrapped domains: {domainResult.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("error", $"Error occured whilst retrieving your wrapped domains: {domainResult.ErrorMessage}", null, true, true, 15000));
             }
             Loading = false;
             StateHasChanged();
@@ -311,11 +311,11 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
                 return domains.ConvertAll(x => new TokenInfoExt(x, resolveEnsResult.Result.Result[x.Domain], getRegistrationRulesResult.Result.Result[x.Id.ToHexBigInteger().HexValue]));
             else if (!resolveEnsResult.Result.Success)
             {
-                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue resolving your domains: {resolveEnsResult.Result.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue resolving your domains: {resolveEnsResult.Result.ErrorMessage}", null, true, true, 15000));
             }
             else
             {
-                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue resolving your domains: {getRegistrationRulesResult.Result.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue resolving your domains: {getRegistrationRulesResult.Result.ErrorMessage}", null, true, true, 15000));
             }
 
             // On any lookup failure, domains are still shown, built from the basic token info
@@ -334,7 +334,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             }
             else
             {
-                _dispatcher.Dispatch(new UIActions.Notify("warning", $"Error occured whilst retrieving your claimable balance: {result.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("warning", $"Error occured whilst retrieving your claimable balance: {result.ErrorMessage}", null, true, true, 15000));
             }
         }
         #endregion
@@ -384,7 +384,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             }
             else
             {
-                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue sending your withdraw transaction: {result.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("warning", $"There was an issue sending your withdraw transaction: {result.ErrorMessage}", null, true, true, 15000));
                 // Only a failed send resets the flag here. This turns the Withdraw button back on
                 // so the user can retry.
                 TransactionPending = false;
@@ -398,8 +398,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             // %23 is a URL-encoded '#', so the tweet text carries the ENS hashtag. The domain
             // itself is inserted without URL encoding.
             var text = "Check out my %23ENS domain on ZenmeLin! You can register your own subdomains of XXX.eth here!".Replace("XXX", tokenInfo.Domain);
-            var link = $"https://twitter.com/intent/tweet?url={_navigationManager.BaseUri}domains/{tokenInfo.Domain}&via=domains_demo&text={text}";
-            return link;
+            return $"https://twitter.com/intent/tweet?url={_navigationManager.BaseUri}domains/{tokenInfo.Domain}&via=domains_demo&text={text}";
         }
 
         private async Task CheckWithdrawal(ulong occurence)
@@ -418,7 +417,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
                             amount = AccumulatedFunds
                         });
                     _dispatcher.Dispatch(new UIActions.Confetti());
-                    _dispatcher.Dispatch(new UIActions.Notify("success", $"Your accumulated primary sale funds have been withdrawn.", default(string), true, true, 15000));
+                    _dispatcher.Dispatch(new UIActions.Notify("success", $"Your accumulated primary sale funds have been withdrawn.", null, true, true, 15000));
                     TransactionPending = false;
                     TransactionHash = null;
                     AccumulatedFunds = 0;
@@ -427,7 +426,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Wrapped
             }
             else
             {
-                _dispatcher.Dispatch(new UIActions.Notify("error", $"Encountered an error checking your transaction result: {result.ErrorMessage}", default(string), true, true, 15000));
+                _dispatcher.Dispatch(new UIActions.Notify("error", $"Encountered an error checking your transaction result: {result.ErrorMessage}", null, true, true, 15000));
                 // The hash is kept, so the timer checks again on its next tick.
                 StateHasChanged();
             }

@@ -269,7 +269,7 @@ public class SetRoyaltyWindow : ComponentBase
 
         // The slider's int is widened to BigInteger for the chain call; for example, 5 is sent as
         // 5.
-        var setRoyaltyResult = await _transactionHandler.SetSubdomainRoyaltyPercent(DomainInfo.Id, (BigInteger) RoyaltyModel.Royalty);
+        var setRoyaltyResult = await _transactionHandler.SetSubdomainRoyaltyPercent(DomainInfo.Id, RoyaltyModel.Royalty);
 
         if (setRoyaltyResult.Success)
         {

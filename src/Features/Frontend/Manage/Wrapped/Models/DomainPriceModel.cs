@@ -8,6 +8,6 @@ public class DomainPriceModel
 	/// Upper bound is decimal.MaxValue, so only the 0.01 Ether minimum is actually enforced;
 	/// default is 0.05.
 	/// </summary>
-	[Range(0.01, 79228162514264337593543950335.0, ErrorMessage = "The mint price must be a minimum of 0.01 Ethereum.")]
+	[Range(0.01, (double)decimal.MaxValue, ErrorMessage = "The mint price must be a minimum of 0.01 Ethereum.")]
 	public decimal MintPrice { get; set; } = 0.05M;
 }

@@ -237,16 +237,16 @@ public partial class MaxQuantityWhitelistView : FluxorComponent
             Loading = true;
             StateHasChanged();
 
-            var removeResult = await _authenticatedApiClient.RevertMaxQuantityWhitelistData(Domain.Id);
+            var revertResult = await _authenticatedApiClient.RevertMaxQuantityWhitelistData(Domain.Id);
 
-            if (removeResult.Success)
+            if (revertResult.Success)
             {
                 _dispatcher.Dispatch(new Notify(Colour.Success, "Whitelist data reverted."));
                 await RefreshGrid();
             }
             else
             {
-                _dispatcher.Dispatch(new Notify(Colour.Error, $"Error reverting whitelist: {removeResult.ErrorMessage}"));
+                _dispatcher.Dispatch(new Notify(Colour.Error, $"Error reverting whitelist: {revertResult.ErrorMessage}"));
             }
 
             Loading = false;

@@ -79,17 +79,17 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Subdomains
         {
 
             // Cleared first so the previous account's record is not shown while the request runs.
-            ReversedAddress = string.Empty;
+            ReverseRecord = string.Empty;
 
             //Cache the value for display
             var reverseResolve = await _authenticatedApiClient.ReverseResolve(_walletState.Value.SelectedAccount);
             if (reverseResolve.Success)
             {
-                ReversedAddress = reverseResolve.Result ?? string.Empty;
+                ReverseRecord = reverseResolve.Result ?? string.Empty;
             }
             else
             {
-                ReversedAddress = string.Empty;
+                ReverseRecord = string.Empty;
             }
             StateHasChanged();
         }
@@ -148,13 +148,13 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Manage.Subdomains
             }
         }
 
-        private string ReversedAddress { get; set; } = string.Empty;
+        private string ReverseRecord { get; set; } = string.Empty;
 
-        private void OnNewReverseRecord(string address)
+        private void OnNewReverseRecord(string reverseRecord)
         {
             // Set by the child table after it changes the reverse record, so all cards show the
             // new value.
-            ReversedAddress = address;
+            ReverseRecord = reverseRecord;
             StateHasChanged();
         }
     }

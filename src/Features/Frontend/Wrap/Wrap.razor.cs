@@ -32,7 +32,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Wrap
         /// Null rather than false leaves the step unmarked instead of showing it as failed.
         /// </summary>
         private bool? ConnectValid => _walletState.Value.Enabled && _walletState.Value.Signed && _walletState.Value.SelectedChain == _ethChainConfig.ChainId ? true : null;
-        private bool? ApproveValid => !_domainsState.Value.EnsApproved ? null : (bool?)true;
+        private bool? ApproveValid => !_domainsState.Value.EnsApproved ? null : true;
         private bool? DomainSelected => SelectedDomain is not null ? true : null;
         private bool? DomainDeposited { get; set; }
         

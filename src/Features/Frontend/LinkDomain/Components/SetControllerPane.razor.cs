@@ -41,7 +41,7 @@ public class SetControllerPane : ComponentBase
 	{
 		builder.OpenComponent<TelerikButton>(0);
 		builder.AddAttribute(1, "ThemeColor", "error");
-		builder.AddAttribute(2, "Icon", (object)"fa-duotone fa-arrow-left");
+		builder.AddAttribute(2, "Icon", "fa-duotone fa-arrow-left");
 		builder.AddAttribute(3, "Class", "m-1");
 		builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Back));
 		builder.AddAttribute(5, "Enabled", !TransactionPending);
@@ -64,7 +64,7 @@ public class SetControllerPane : ComponentBase
 			builder.OpenComponent<TelerikLoader>(14);
 			builder.AddAttribute(15, "Size", "lg");
 			builder.AddAttribute(16, "ThemeColor", "primary");
-			builder.AddAttribute(17, "Type", (object)LoaderType.ConvergingSpinner);
+			builder.AddAttribute(17, "Type", LoaderType.ConvergingSpinner);
 			builder.CloseComponent();
 
 			builder.OpenComponent<ContentSkeleton>(18);
@@ -83,7 +83,7 @@ public class SetControllerPane : ComponentBase
 			builder.AddMarkupContent(26, "\n        ");
 
 			builder.OpenComponent<TelerikButton>(27);
-			builder.AddAttribute(28, "Icon", (object)"fa-duotone fa-thumbs-up");
+			builder.AddAttribute(28, "Icon", "fa-duotone fa-thumbs-up");
 			builder.AddAttribute(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SetController));
 			builder.AddAttribute(30, "Size", "lg");
 			builder.AddAttribute(31, "ThemeColor", "primary");
@@ -114,7 +114,7 @@ public class SetControllerPane : ComponentBase
 			builder.OpenComponent<TelerikLoader>(40);
 			builder.AddAttribute(41, "Size", "lg");
 			builder.AddAttribute(42, "ThemeColor", "primary");
-			builder.AddAttribute(43, "Type", (object)LoaderType.ConvergingSpinner);
+			builder.AddAttribute(43, "Type", LoaderType.ConvergingSpinner);
 			builder.CloseComponent();
 
 			builder.OpenComponent<ContentSkeleton>(44);
@@ -143,9 +143,9 @@ public class SetControllerPane : ComponentBase
 		builder.AddAttribute(56, "OnIntervalElapsed", EventCallback.Factory.Create<ulong>(this, Check));
 		// 10000 ms for 100 runs gives at most about 1000 seconds, roughly 16.7 minutes, of
 		// polling.
-		builder.AddAttribute(57, "IntervalInMilisec", (object)10000d);
+		builder.AddAttribute(57, "IntervalInMilisec", 10000d);
 		// This count is tied to the "occurence >= 100" check in Check. Change both together.
-		builder.AddAttribute(58, "Occurring", (object)Times.Exactly(100ul));
+		builder.AddAttribute(58, "Occurring", Times.Exactly(100ul));
 		builder.AddAttribute(59, "AutoStart", false);
 		builder.AddAttribute(60, "IsEnabled", TransactionHash != null);
 		builder.CloseComponent();

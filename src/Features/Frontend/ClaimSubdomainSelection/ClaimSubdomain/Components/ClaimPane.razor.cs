@@ -82,7 +82,7 @@ public class ClaimPane : ComponentBase {
     {
         builder.OpenComponent<TelerikButton>(0);
         builder.AddAttribute(1, "ThemeColor", "info");
-        builder.AddAttribute(2, "Icon", (object)"fa-duotone fa-arrow-right-arrow-left");
+        builder.AddAttribute(2, "Icon", "fa-duotone fa-arrow-right-arrow-left");
         builder.AddAttribute(3, "Class", "m-1");
         builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Back));
         // The back button is disabled while a transaction is pending so the selected NFT cannot
@@ -270,7 +270,7 @@ public class ClaimPane : ComponentBase {
 
         buttons.OpenComponent<TelerikButton>(88);
         buttons.AddAttribute(89, "ThemeColor", "success");
-        buttons.AddAttribute(90, "Icon", (object)"fa-duotone fa-cart-shopping");
+        buttons.AddAttribute(90, "Icon", "fa-duotone fa-cart-shopping");
         buttons.AddAttribute(91, "Size", "lg");
         buttons.AddAttribute(92, "ButtonType", ButtonType.Submit);
         // Validate() runs on every render, so validation messages show and the button state tracks

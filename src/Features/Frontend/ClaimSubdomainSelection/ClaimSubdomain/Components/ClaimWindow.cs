@@ -103,7 +103,7 @@ public class ClaimWindow : ComponentBase
             builder.CloseElement();
             builder.OpenComponent<TelerikButton>(37);
             builder.AddAttribute(38, "ThemeColor", "success");
-            builder.AddAttribute(39, "Icon", (object)"fa-duotone fa-cart-shopping");
+            builder.AddAttribute(39, "Icon", "fa-duotone fa-cart-shopping");
             builder.AddAttribute(40, "Enabled", !TransactionWithUser);
             builder.AddAttribute(41, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Claim));
             builder.AddAttribute(42, "ChildContent", (RenderFragment)(text => text.AddContent(43, TransactionWithUser ? "Confirm Transaction..." : "Claim")));

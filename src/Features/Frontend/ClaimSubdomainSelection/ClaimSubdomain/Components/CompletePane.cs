@@ -29,7 +29,7 @@ public class CompletePane : ComponentBase
             builder.CloseComponent();
         }
         builder.OpenComponent<TelerikButton>(8);
-        builder.AddAttribute(9, "Icon", (object)"fa-duotone fa-grid-2");
+        builder.AddAttribute(9, "Icon", "fa-duotone fa-grid-2");
         builder.AddAttribute(10, "ThemeColor", "secondary");
         builder.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Restart));
         builder.AddAttribute(12, "ChildContent", (RenderFragment)(text => text.AddContent(13, "Claim Another")));

@@ -140,7 +140,7 @@ public class DefaultMintCard : FluxorComponent
         {
             content.OpenComponent<TelerikButton>(40);
             content.AddAttribute(41, "ThemeColor", "success");
-            content.AddAttribute(42, "Icon", (object)"fa-duotone fa-cart-shopping");
+            content.AddAttribute(42, "Icon", "fa-duotone fa-cart-shopping");
             content.AddAttribute(43, "Size", "lg");
             content.AddAttribute(44, "ButtonType", ButtonType.Submit);
             // Runs full validation on every render, so messages can appear before the first

@@ -360,7 +360,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             }
             else
             {
-                var response = await _authenticatedApiClient.GetWhitelistDomainMintPrice((BigInteger)Domain.TokenId);
+                var response = await _authenticatedApiClient.GetWhitelistDomainMintPrice(Domain.TokenId);
                 if (response.Success)
                 {
                     Price = response.Result;
@@ -405,7 +405,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
             StateHasChanged();
             // The fee, parent token id, label, proofs and recipient are passed exactly as loaded
             // by Refresh. Changing the subdomain requires calling Show again so the proofs match.
-            var response = await _transactionHandler.MintWhitelistSubdomain(Price!.Value, (BigInteger)Domain.TokenId, Subdomain, Proofs, MintToModel.Address);
+            var response = await _transactionHandler.MintWhitelistSubdomain(Price!.Value, Domain.TokenId, Subdomain, Proofs, MintToModel.Address);
             if (response.Success)
             {
                 TransactionWithUser = false;

@@ -184,7 +184,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 gateBuilder.AddAttribute(33, "class", "ms-auto");
                 gateBuilder.OpenComponent<TelerikButton>(34);
                 gateBuilder.AddAttribute(35, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-                gateBuilder.AddAttribute(36, "Icon", (object)"fa-solid fa-square-xmark");
+                gateBuilder.AddAttribute(36, "Icon", "fa-solid fa-square-xmark");
                 gateBuilder.AddAttribute(37, "ThemeColor", "error");
                 gateBuilder.AddAttribute(38, "ChildContent", (RenderFragment)(buttonBuilder =>
                 {
@@ -205,7 +205,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 gateBuilder.AddAttribute(44, "class", "ms-auto");
                 gateBuilder.OpenComponent<TelerikButton>(45);
                 gateBuilder.AddAttribute(46, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-                gateBuilder.AddAttribute(47, "Icon", (object)"fa-solid fa-square-xmark");
+                gateBuilder.AddAttribute(47, "Icon", "fa-solid fa-square-xmark");
                 gateBuilder.AddAttribute(48, "ThemeColor", "error");
                 gateBuilder.AddAttribute(49, "ChildContent", (RenderFragment)(buttonBuilder =>
                 {
@@ -297,7 +297,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 buttonsBuilder.AddAttribute(99, "class", "ms-auto");
                 buttonsBuilder.OpenComponent<TelerikButton>(100);
                 buttonsBuilder.AddAttribute(101, "ButtonType", Telerik.Blazor.ButtonType.Submit);
-                buttonsBuilder.AddAttribute(102, "Icon", (object)"fa-duotone fa-cart-shopping");
+                buttonsBuilder.AddAttribute(102, "Icon", "fa-duotone fa-cart-shopping");
                 buttonsBuilder.AddAttribute(103, "ThemeColor", "success");
                 // Both buttons are disabled while the wallet is asked to sign, which prevents a
                 // second mint request before the first one returns.
@@ -315,7 +315,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains.Domain.Components
                 buttonsBuilder.AddMarkupContent(108, "\n                                    ");
                 buttonsBuilder.OpenComponent<TelerikButton>(109);
                 buttonsBuilder.AddAttribute(110, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-                buttonsBuilder.AddAttribute(111, "Icon", (object)"fa-solid fa-square-xmark");
+                buttonsBuilder.AddAttribute(111, "Icon", "fa-solid fa-square-xmark");
                 buttonsBuilder.AddAttribute(112, "Enabled", !TransactionWithUser);
                 buttonsBuilder.AddAttribute(113, "ThemeColor", "error");
                 buttonsBuilder.AddAttribute(114, "ChildContent", (RenderFragment)(cancelBuilder =>

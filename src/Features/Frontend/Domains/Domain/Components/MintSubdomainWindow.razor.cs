@@ -119,7 +119,7 @@ public class MintSubdomainWindow : ComponentBase
             builder.AddAttribute(32, "class", "ms-auto");
             builder.OpenComponent<TelerikButton>(33);
             builder.AddAttribute(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-            builder.AddAttribute(35, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(35, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(36, "ThemeColor", "error");
             builder.AddAttribute(37, "ChildContent", (RenderFragment)(buttonBuilder =>
             {
@@ -179,7 +179,7 @@ public class MintSubdomainWindow : ComponentBase
             builder.AddAttribute(71, "class", "ms-auto");
             builder.OpenComponent<TelerikButton>(72);
             builder.AddAttribute(73, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
-            builder.AddAttribute(74, "Icon", (object)"fa-duotone fa-cart-shopping");
+            builder.AddAttribute(74, "Icon", "fa-duotone fa-cart-shopping");
             builder.AddAttribute(75, "ThemeColor", "success");
             builder.AddAttribute(76, "Enabled", !TransactionWithUser);
             builder.AddAttribute(77, "ChildContent", (RenderFragment)(buttonBuilder =>
@@ -197,7 +197,7 @@ public class MintSubdomainWindow : ComponentBase
             builder.AddMarkupContent(80, "\n                                ");
             builder.OpenComponent<TelerikButton>(81);
             builder.AddAttribute(82, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-            builder.AddAttribute(83, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(83, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(84, "Enabled", !TransactionWithUser);
             builder.AddAttribute(85, "ThemeColor", "error");
             builder.AddAttribute(86, "ChildContent", (RenderFragment)(buttonBuilder =>
@@ -217,7 +217,7 @@ public class MintSubdomainWindow : ComponentBase
             builder.AddAttribute(92, "class", "ms-auto");
             builder.OpenComponent<TelerikButton>(93);
             builder.AddAttribute(94, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-            builder.AddAttribute(95, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(95, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(96, "Enabled", !TransactionWithUser);
             builder.AddAttribute(97, "ThemeColor", "error");
             builder.AddAttribute(98, "ChildContent", (RenderFragment)(buttonBuilder =>

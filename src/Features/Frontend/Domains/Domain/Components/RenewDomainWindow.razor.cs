@@ -143,7 +143,7 @@ public class RenewDomainWindow : ComponentBase
             builder.AddAttribute(14, "class", "ms-auto");
             builder.OpenComponent<TelerikButton>(15);
             builder.AddAttribute(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
-            builder.AddAttribute(17, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(17, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(18, "ThemeColor", "error");
             builder.AddAttribute(19, "ChildContent", (RenderFragment)(button => button.AddContent(0, "Cancel")));
             builder.CloseComponent();
@@ -281,7 +281,7 @@ public class RenewDomainWindow : ComponentBase
         {
             builder.OpenComponent<TelerikButton>(2);
             builder.AddAttribute(3, "ButtonType", ButtonType.Submit);
-            builder.AddAttribute(4, "Icon", (object)"fa-duotone fa-tags");
+            builder.AddAttribute(4, "Icon", "fa-duotone fa-tags");
             builder.AddAttribute(5, "ThemeColor", "success");
             builder.AddAttribute(6, "Enabled", !CheckingPrice);
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(button => button.AddContent(0, "Check Price")));
@@ -290,7 +290,7 @@ public class RenewDomainWindow : ComponentBase
             builder.OpenComponent<TelerikButton>(8);
             builder.AddAttribute(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
             builder.AddAttribute(10, "ButtonType", ButtonType.Button);
-            builder.AddAttribute(11, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(11, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(12, "Enabled", !CheckingPrice);
             builder.AddAttribute(13, "ThemeColor", "error");
             builder.AddAttribute(14, "ChildContent", (RenderFragment)(button => button.AddContent(0, "Cancel")));
@@ -309,7 +309,7 @@ public class RenewDomainWindow : ComponentBase
             builder.OpenComponent<TelerikButton>(19);
             builder.AddAttribute(20, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SubmitRental));
             builder.AddAttribute(21, "ButtonType", ButtonType.Button);
-            builder.AddAttribute(22, "Icon", (object)"fa-duotone fa-arrow-rotate-right");
+            builder.AddAttribute(22, "Icon", "fa-duotone fa-arrow-rotate-right");
             builder.AddAttribute(23, "ThemeColor", "success");
             builder.AddAttribute(24, "Enabled", !TransactionWithUser);
             builder.AddAttribute(25, "ChildContent", (RenderFragment)(button =>
@@ -328,7 +328,7 @@ public class RenewDomainWindow : ComponentBase
             builder.OpenComponent<TelerikButton>(26);
             builder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelPrice));
             builder.AddAttribute(28, "ButtonType", ButtonType.Button);
-            builder.AddAttribute(29, "Icon", (object)"fa-solid fa-square-xmark");
+            builder.AddAttribute(29, "Icon", "fa-solid fa-square-xmark");
             builder.AddAttribute(30, "Enabled", !TransactionWithUser);
             builder.AddAttribute(31, "ThemeColor", "error");
             builder.AddAttribute(32, "ChildContent", (RenderFragment)(button => button.AddContent(0, "Change Duration")));

@@ -82,7 +82,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
                 }
             }
         }
-        private string SubdomainPriceWith
+        private string SubdomainPriceWidth
         {
             get
             {
@@ -218,16 +218,16 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             builder.AddAttribute(5, "HeaderTemplate", ColumnHeader("TopLevelDomainDialog", "Top Level Domains", "Domain"));
             builder.AddAttribute(6, "Template", (RenderFragment<object>)(context => cell =>
             {
-                TopLevelDomainExt c = (TopLevelDomainExt)context;
+                TopLevelDomainExt domain = (TopLevelDomainExt)context;
                 cell.OpenElement(0, "a");
                 // Both the link here and the view button build the detail path from the bare
                 // label. The ".eth" suffix is only display text.
-                cell.AddAttribute(1, "href", "/domains/" + c.Label);
+                cell.AddAttribute(1, "href", "/domains/" + domain.Label);
                 cell.AddAttribute(2, "class", "grid-link");
                 cell.AddAttribute(3, CssScope);
                 cell.OpenElement(4, "span");
                 cell.AddAttribute(5, CssScope);
-                cell.AddContent(6, c.Label);
+                cell.AddContent(6, domain.Label);
                 cell.CloseElement();
                 cell.AddContent(7, ".eth");
                 cell.CloseElement();
@@ -242,14 +242,14 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             builder.AddAttribute(15, "HeaderTemplate", ColumnHeader("RegistrationRulesTypeDialog", "Type", "Type"));
             builder.AddAttribute(16, "Template", (RenderFragment<object>)(context => cell =>
             {
-                TopLevelDomainExt c = (TopLevelDomainExt)context;
+                TopLevelDomainExt domain = (TopLevelDomainExt)context;
                 // Matching ignores case. Any value that equals neither configured rule set is
                 // shown as Custom.
-                if (c.RegistrationRules.Equals(_ethChainConfig.DefaultRegistrationRules, StringComparison.OrdinalIgnoreCase))
+                if (domain.RegistrationRules.Equals(_ethChainConfig.DefaultRegistrationRules, StringComparison.OrdinalIgnoreCase))
                 {
                     cell.AddMarkupContent(0, IconLabel("fa-duotone fa-circle-s me-1", "Standard"));
                 }
-                else if (c.RegistrationRules.Equals(_ethChainConfig.WhitelistRegistrationRules, StringComparison.OrdinalIgnoreCase))
+                else if (domain.RegistrationRules.Equals(_ethChainConfig.WhitelistRegistrationRules, StringComparison.OrdinalIgnoreCase))
                 {
                     cell.AddMarkupContent(1, IconLabel("fa-duotone fa-list-check me-1", "Whitelist"));
                 }
@@ -290,13 +290,13 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             builder.AddAttribute(38, "HeaderTemplate", ColumnHeader("DefaultPriceDialog", "Default Price", "Default Price"));
             builder.AddAttribute(39, "Template", (RenderFragment<object>)(context => cell =>
             {
-                TopLevelDomainExt c = (TopLevelDomainExt)context;
+                TopLevelDomainExt domain = (TopLevelDomainExt)context;
                 // Whitelist rows show WhitelistMintPrice and all other rows show MintPrice, so the
                 // shown value is not always the bound Field. Sorting and filtering on this column
                 // are off.
-                string price = string.Equals(c.RegistrationRules, _ethChainConfig.WhitelistRegistrationRules, StringComparison.OrdinalIgnoreCase)
-                    ? c.WhitelistMintPrice.ToString("#,##0.00##")
-                    : c.MintPrice.ToString("#,##0.00##");
+                string price = string.Equals(domain.RegistrationRules, _ethChainConfig.WhitelistRegistrationRules, StringComparison.OrdinalIgnoreCase)
+                    ? domain.WhitelistMintPrice.ToString("#,##0.00##")
+                    : domain.MintPrice.ToString("#,##0.00##");
                 cell.OpenElement(0, "span");
                 cell.AddAttribute(1, CssScope);
                 cell.AddContent(2, "Ξ " + price);
@@ -339,12 +339,12 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             builder.AddAttribute(67, "HeaderTemplate", ColumnHeader("TldOwnerDialogKey", "Domain Owner", "Owner"));
             builder.AddAttribute(68, "Template", (RenderFragment<object>)(context => cell =>
             {
-                TopLevelDomainExt c = (TopLevelDomainExt)context;
+                TopLevelDomainExt domain = (TopLevelDomainExt)context;
                 cell.OpenComponent<CopyText>(0);
                 // The copied value and the displayed value differ: the copy gets the copy name and
                 // the cell shows the pretty name.
-                cell.AddAttribute(1, "Text", c.OwnerCopyName);
-                cell.AddAttribute(2, "DisplayText", c.OwnerPrettyName);
+                cell.AddAttribute(1, "Text", domain.OwnerCopyName);
+                cell.AddAttribute(2, "DisplayText", domain.OwnerPrettyName);
                 cell.CloseComponent();
             }));
             builder.CloseComponent();
@@ -355,9 +355,9 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             builder.AddAttribute(73, "Visible", _mediaQueryState.Value.IsMdOrLarger);
             builder.AddAttribute(74, "Template", (RenderFragment<object>)(context => cell =>
             {
-                TopLevelDomainExt c = (TopLevelDomainExt)context;
+                TopLevelDomainExt domain = (TopLevelDomainExt)context;
                 cell.OpenElement(0, "a");
-                cell.AddAttribute(1, "href", "/domains/" + c.Label);
+                cell.AddAttribute(1, "href", "/domains/" + domain.Label);
                 cell.AddAttribute(2, "class", "btn btn-info");
                 cell.AddAttribute(3, "role", "button");
                 cell.AddAttribute(4, CssScope);

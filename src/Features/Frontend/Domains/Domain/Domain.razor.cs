@@ -220,9 +220,9 @@ public partial class Domain
         // address is looked up once.
         var owners =  pagedSubdomains.Results.Select(x => x.Owner).Where(x => x is not null);
         var redirects = pagedSubdomains.Results.Select(x => x.RedirectAddress).Where(x => x is not null);
-        var add = owners.Union(redirects).Cast<string>().ToList();
+        var addresses = owners.Union(redirects).Cast<string>().ToList();
 
-        var ensResult = await _apiClient.GetAddressEnsOrPrettyNames(addresses: add);
+        var ensResult = await _apiClient.GetAddressEnsOrPrettyNames(addresses: addresses);
 
         if (ensResult.Success)
         {

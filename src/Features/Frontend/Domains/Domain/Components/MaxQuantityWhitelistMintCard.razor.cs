@@ -80,22 +80,22 @@ public partial class MaxQuantityWhitelistMintCard : FluxorComponent
             WhitelistEntryState = null;
             StateHasChanged();
 
-            var r = await _authenticatedApiClient.GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(Domain.Id, Domain.TokenId);
-            if (r.Success)
+            var result = await _authenticatedApiClient.GetFinalMaxQuantityWhitelistEntriesForAddressAndDomain(Domain.Id, Domain.TokenId);
+            if (result.Success)
             {
-                WhitelistEntryState = r.Result;
+                WhitelistEntryState = result.Result;
 
-                if (r.Result.IsWhitelisted)
+                if (result.Result.IsWhitelisted)
                 {
                     // The exact zero check only picks the notification text. The markup uses <= 0,
                     // so a negative count is shown as used up.
-                    if (r.Result.MintsRemaining == 0)
+                    if (result.Result.MintsRemaining == 0)
                     {
                         _dispatcher.Dispatch(new Notify("info", $"You have no more mints remaining on the whitelist."));
                     }
                     else
                     {
-                        _dispatcher.Dispatch(new Notify("info", $"You have {r.Result.MintsRemaining:N0} mints remaining on the whitelist."));
+                        _dispatcher.Dispatch(new Notify("info", $"You have {result.Result.MintsRemaining:N0} mints remaining on the whitelist."));
                     }
                 }
                 else
@@ -105,7 +105,7 @@ public partial class MaxQuantityWhitelistMintCard : FluxorComponent
             }
             else
             {
-                _dispatcher.Dispatch(new Notify("error", $"There was an issue loading your whitelist status: " + r.ErrorMessage));
+                _dispatcher.Dispatch(new Notify("error", $"There was an issue loading your whitelist status: " + result.ErrorMessage));
             }
 
             Loading = false;

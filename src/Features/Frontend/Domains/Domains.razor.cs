@@ -409,8 +409,7 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             ApiResult<DataSourceResponse<TopLevelDomain>> result = await _apiClient.GetPagedTopLevelDomains(args.Request);
             if (result.Success)
             {
-                List<TopLevelDomainExt>? resultList = await TransformPagedTopLevelDomains(result.Result);
-                args.Data = resultList;
+                args.Data = await TransformPagedTopLevelDomains(result.Result);
                 // Total is the server's count of all matching rows, not the page length. The pager
                 // uses it, so Count 23 at page size 10 gives 3 pages.
                 args.Total = result.Result.Count;
@@ -429,7 +428,6 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
                 ));
             }
             Loading = false;
-            return;
         }
 
         private async Task<List<TopLevelDomainExt>?> TransformPagedTopLevelDomains(DataSourceResponse<TopLevelDomain> pagedDomains)
@@ -453,19 +451,17 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             // shows data rather than an error.
             if (result.Success)
             {
-                List<TopLevelDomainExt> tempList = pagedDomains.Results.ConvertAll(
+                return pagedDomains.Results.ConvertAll(
                     new Converter<TopLevelDomain, TopLevelDomainExt>(
                         x => new TopLevelDomainExt(x, result.Result[x.Owner]
                     )));
-                return tempList;
             }
             else
             {
-                List<TopLevelDomainExt> tempList = pagedDomains.Results.ConvertAll(
+                return pagedDomains.Results.ConvertAll(
                     new Converter<TopLevelDomain, TopLevelDomainExt>(
                         x => new TopLevelDomainExt(x
                     )));
-                return tempList;
             }
         }
 

@@ -193,8 +193,7 @@ public partial class Domain
 
         if (result.Success)
         {
-            var data = await TransformPagedSubdomains(result.Result);
-            args.Data = data;
+            args.Data = await TransformPagedSubdomains(result.Result);
             // Count is the total across all pages, which the pager needs, not the size of this
             // page.
             args.Total = result.Result.Count;

@@ -205,7 +205,7 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
     /// Runs on each AdvancedTimer tick, every 10 seconds while TransactionHash is set, for at most
     /// 100 ticks (about 1000 seconds in all).
     /// </summary>
-    private async Task CheckComplete(System.UInt64 occurence)
+    private async Task CheckComplete(ulong occurence)
     {
 
         // At 100 checks polling stops and MaxChecksExhausted shows the Close action again, so the
@@ -252,7 +252,6 @@ public partial class OwnerWhitelistMintSubdomainWindow : FluxorComponent
             _dispatcher.Dispatch(new Notify("error", "There was an error checking the status of your transaction: " + statusResult.ErrorMessage, CloseAfter: 15 * 1000));
             // The hash is kept, so the timer checks again on its next tick.
             StateHasChanged();
-            return;
         }
         
     }

@@ -396,8 +396,6 @@ public class RenewDomainWindow : ComponentBase
                 // Only Days and Years are handled. Any other value of the enum throws here.
                 throw new Exception($"Unrecognised duration type.");
         }
-
-        return;
     }
 
     private void Cancel()

@@ -25,8 +25,7 @@ public class Privacy : ComponentBase
 		builder.AddAttribute(1, "Title", "Privacy Policy | ZenmeLin");
 		builder.AddAttribute(2, "Description", "This is the privacy policy for ZenmeLin. It applies to all of our products and services, including those that are available on third-party websites or platforms.");
 		builder.CloseComponent();
-		// The newline fragments only add whitespace between blocks. They are kept so the output
-		// matches the layout of the markup it was written from.
+		// The newline fragments only add whitespace between blocks.
 		builder.AddMarkupContent(3, "\n\n");
 
 		// Every AddMarkupContent string is inserted as raw HTML with no encoding. Tags must be

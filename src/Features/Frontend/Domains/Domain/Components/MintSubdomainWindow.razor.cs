@@ -288,18 +288,18 @@ public class MintSubdomainWindow : ComponentBase
         StateHasChanged();
         // The fee from the last availability check is sent with the purchase. It is not fetched
         // again before sending.
-        var transactionHash = await _transactionHandler.MintSubdomain(TokenInfo.Id, Subdomain, Price);
-        if (transactionHash.Success)
+        var mintResult = await _transactionHandler.MintSubdomain(TokenInfo.Id, Subdomain, Price);
+        if (mintResult.Success)
         {
             TransactionWithUser = false;
-            TransactionHash = transactionHash.Result;
+            TransactionHash = mintResult.Result;
             // Setting the hash switches the content to the pending view and enables the poll timer
             // on this render.
             StateHasChanged();
         }
         else
         {
-            _dispatcher.Dispatch(new Notify("warning", $"There was an error registering your subdomain: {transactionHash.ErrorMessage}"));
+            _dispatcher.Dispatch(new Notify("warning", $"There was an error registering your subdomain: {mintResult.ErrorMessage}"));
             TransactionWithUser = false;
             StateHasChanged();
         }

@@ -451,17 +451,11 @@ namespace ZenmeLin.BlazorWasm.Features.Frontend.Domains
             // shows data rather than an error.
             if (result.Success)
             {
-                return pagedDomains.Results.ConvertAll(
-                    new Converter<TopLevelDomain, TopLevelDomainExt>(
-                        x => new TopLevelDomainExt(x, result.Result[x.Owner]
-                    )));
+                return pagedDomains.Results.ConvertAll(x => new TopLevelDomainExt(x, result.Result[x.Owner]));
             }
             else
             {
-                return pagedDomains.Results.ConvertAll(
-                    new Converter<TopLevelDomain, TopLevelDomainExt>(
-                        x => new TopLevelDomainExt(x
-                    )));
+                return pagedDomains.Results.ConvertAll(x => new TopLevelDomainExt(x));
             }
         }
 

@@ -211,7 +211,7 @@ public class ContentManagement : FluxorComponent
         {
             builder.AddAttribute(1, "Command", command);
         }
-        builder.AddAttribute(2, "Icon", (object)icon);
+        builder.AddAttribute(2, "Icon", icon);
         if (onClick.HasDelegate)
         {
             builder.AddAttribute(3, "OnClick", onClick);

@@ -92,7 +92,7 @@ public class ModifyContentWindow : ComponentBase
                     buttons.OpenElement(35, "div");
                     buttons.AddAttribute(36, "class", "ms-auto");
                     buttons.OpenComponent<TelerikButton>(37);
-                    buttons.AddAttribute(38, "Icon", (object)"fa-duotone fa-floppy-disk fa-swap-opacity");
+                    buttons.AddAttribute(38, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                     // Submit type makes this button trigger form validation and then
                     // OnValidSubmit.
                     buttons.AddAttribute(39, "ButtonType", ButtonType.Submit);
@@ -104,7 +104,7 @@ public class ModifyContentWindow : ComponentBase
                     buttons.AddAttribute(45, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                     // Plain button type keeps Cancel from submitting the form.
                     buttons.AddAttribute(46, "ButtonType", ButtonType.Button);
-                    buttons.AddAttribute(47, "Icon", (object)"fa-solid fa-square-xmark");
+                    buttons.AddAttribute(47, "Icon", "fa-solid fa-square-xmark");
                     buttons.AddAttribute(48, "ThemeColor", "error");
                     buttons.AddAttribute(49, "ChildContent", (RenderFragment)(text => text.AddContent(50, "Cancel")));
                     buttons.CloseComponent();

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 using ZenmeLin.ApiClient;
@@ -16,15 +17,15 @@ namespace ZenmeLin.BlazorWasm.Features.Admin.Dashboard
     [Route("/admin")]
     public class Dashboard : ComponentBase
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Sets the page title and meta description for this route.
-            __builder.OpenComponent<PinguApps.BlazorComponents.Controls.PageMetaData>(0);
-            __builder.AddAttribute(1, "Title", "Admin dashboard");
-            __builder.AddAttribute(2, "Description", "The admin dashboard.");
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(3, "\n\n");
-            __builder.AddMarkupContent(4, "<h1>Dashboard</h1>");
+            builder.OpenComponent<PageMetaData>(0);
+            builder.AddAttribute(1, "Title", "Admin dashboard");
+            builder.AddAttribute(2, "Description", "The admin dashboard.");
+            builder.CloseComponent();
+            builder.AddMarkupContent(3, "\n\n");
+            builder.AddMarkupContent(4, "<h1>Dashboard</h1>");
         }
     }
 }

@@ -3,6 +3,7 @@ using ZenmeLin.BlazorWasm.Features.Stores.UIActions;
 using ZenmeLin.Common.Models.Database;
 using Fluxor;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace ZenmeLin.BlazorWasm.Features.Admin.FaqManagement.Components;
 
@@ -13,17 +14,17 @@ namespace ZenmeLin.BlazorWasm.Features.Admin.FaqManagement.Components;
 public class EditFaqWindowHost : ComponentBase
 {
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<ModifyFaqWindow>(0);
-        __builder.AddAttribute(1, "Header", "Edit FAQ");
-        __builder.AddAttribute(2, "ShowOrder", true);
-        __builder.AddAttribute(3, "Save", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnSave));
-        __builder.AddComponentReferenceCapture(4, (__value) => {
-            _modifyFaqWindowRef = (ModifyFaqWindow)__value;
+        builder.OpenComponent<ModifyFaqWindow>(0);
+        builder.AddAttribute(1, "Header", "Edit FAQ");
+        builder.AddAttribute(2, "ShowOrder", true);
+        builder.AddAttribute(3, "Save", EventCallback.Factory.Create(this, OnSave));
+        builder.AddComponentReferenceCapture(4, (value) => {
+            _modifyFaqWindowRef = (ModifyFaqWindow)value;
         }
         );
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     [Parameter]

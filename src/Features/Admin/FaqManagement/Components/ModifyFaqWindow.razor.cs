@@ -1,6 +1,8 @@
 using ZenmeLin.Common.Models.Database;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Telerik.Blazor.Components;
 using Telerik.Blazor.Components.Editor;
 
@@ -13,110 +15,110 @@ namespace ZenmeLin.BlazorWasm.Features.Admin.FaqManagement.Components;
 public class ModifyFaqWindow : ComponentBase
 {
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<TelerikWindow>(0);
-        __builder.AddAttribute(1, "Width", "80vw");
-        __builder.AddAttribute(2, "Centered", true);
-        __builder.AddAttribute(3, "Modal", true);
-        __builder.AddAttribute(4, "Draggable", false);
-        __builder.AddAttribute(5, "Visible", Visible);
+        builder.OpenComponent<TelerikWindow>(0);
+        builder.AddAttribute(1, "Width", "80vw");
+        builder.AddAttribute(2, "Centered", true);
+        builder.AddAttribute(3, "Modal", true);
+        builder.AddAttribute(4, "Draggable", false);
+        builder.AddAttribute(5, "Visible", Visible);
         // Two-way binding lets the Close action in the title bar set Visible back to false.
-        __builder.AddAttribute(6, "VisibleChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Visible = __value, Visible)));
-        __builder.AddAttribute(7, "WindowTitle", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenElement(8, "h3");
-            __builder2.AddContent(9, Header);
-            __builder2.CloseElement();
+        builder.AddAttribute(6, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => Visible = value));
+        builder.AddAttribute(7, "WindowTitle", (RenderFragment)((title) => {
+            title.OpenElement(8, "h3");
+            title.AddContent(9, Header);
+            title.CloseElement();
         }
         ));
-        __builder.AddAttribute(10, "WindowActions", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<WindowAction>(11);
-            __builder2.AddAttribute(12, "Name", "Close");
-            __builder2.CloseComponent();
+        builder.AddAttribute(10, "WindowActions", (RenderFragment)((actions) => {
+            actions.OpenComponent<WindowAction>(11);
+            actions.AddAttribute(12, "Name", "Close");
+            actions.CloseComponent();
         }
         ));
-        __builder.AddAttribute(13, "WindowContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+        builder.AddAttribute(13, "WindowContent", (RenderFragment)((content) => {
             // Nothing renders until ShowWindow has created EditContext. Before that Faq is null,
             // and reading Faq.Answer below would throw.
             if (EditContext is not null)
             {
-            __builder2.OpenComponent<TelerikForm>(14);
-            __builder2.AddAttribute(15, "EditContext", EditContext);
+            content.OpenComponent<TelerikForm>(14);
+            content.AddAttribute(15, "EditContext", EditContext);
             // Raised only when DataAnnotationsValidator reports no errors on the Faq.
-            __builder2.AddAttribute(16, "OnValidSubmit", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<EditContext>(this, Save));
-            __builder2.AddAttribute(17, "FormValidation", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.OpenComponent<DataAnnotationsValidator>(18);
-                __builder3.CloseComponent();
+            content.AddAttribute(16, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, Save));
+            content.AddAttribute(17, "FormValidation", (RenderFragment)((validation) => {
+                validation.OpenComponent<DataAnnotationsValidator>(18);
+                validation.CloseComponent();
             }
             ));
-            __builder2.AddAttribute(19, "FormItems", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.OpenComponent<FormItem>(20);
-                __builder3.AddAttribute(21, "Field", "Question");
-                __builder3.AddAttribute(22, "LabelText", "Question");
-                __builder3.CloseComponent();
+            content.AddAttribute(19, "FormItems", (RenderFragment)((items) => {
+                items.OpenComponent<FormItem>(20);
+                items.AddAttribute(21, "Field", "Question");
+                items.AddAttribute(22, "LabelText", "Question");
+                items.CloseComponent();
                 // When hidden, Order is neither shown nor edited and keeps the value the Faq came
                 // in with.
                 if (ShowOrder)
                 {
-                __builder3.OpenComponent<FormItem>(23);
-                __builder3.AddAttribute(24, "Field", "Order");
-                __builder3.AddAttribute(25, "LabelText", "Order");
-                __builder3.CloseComponent();
+                items.OpenComponent<FormItem>(23);
+                items.AddAttribute(24, "Field", "Order");
+                items.AddAttribute(25, "LabelText", "Order");
+                items.CloseComponent();
                 }
-                __builder3.OpenComponent<FormItem>(26);
-                __builder3.AddAttribute(27, "Template", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                    __builder4.AddMarkupContent(28, "<label for=\"level-field\">Answer</label>\n                            ");
-                    __builder4.OpenComponent<TelerikEditor>(29);
-                    __builder4.AddAttribute(30, "Height", "390px");
-                    __builder4.AddAttribute(31, "Tools", Telerik.Blazor.Components.Editor.EditorToolSets.All);
-                    __builder4.AddAttribute(32, "EditMode", Telerik.Blazor.EditorEditMode.Div);
-                    __builder4.AddAttribute(33, "Value", Faq.Answer);
+                items.OpenComponent<FormItem>(26);
+                items.AddAttribute(27, "Template", (RenderFragment)((template) => {
+                    template.AddMarkupContent(28, "<label for=\"level-field\">Answer</label>\n                            ");
+                    template.OpenComponent<TelerikEditor>(29);
+                    template.AddAttribute(30, "Height", "390px");
+                    template.AddAttribute(31, "Tools", EditorToolSets.All);
+                    template.AddAttribute(32, "EditMode", EditorEditMode.Div);
+                    template.AddAttribute(33, "Value", Faq.Answer);
                     // Answer uses a custom template because it needs the rich-text editor. The
                     // editor writes straight into Faq.Answer, the model of EditContext.
-                    __builder4.AddAttribute(34, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Faq.Answer = __value, Faq.Answer)));
+                    template.AddAttribute(34, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Faq.Answer = value));
                     // Ties the editor to Faq.Answer so validation messages for that field can find
                     // it.
-                    __builder4.AddAttribute(35, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.String>>)(() => Faq.Answer));
-                    __builder4.CloseComponent();
+                    template.AddAttribute(35, "ValueExpression", (Expression<Func<string>>)(() => Faq.Answer));
+                    template.CloseComponent();
                 }
                 ));
-                __builder3.CloseComponent();
+                items.CloseComponent();
             }
             ));
-            __builder2.AddAttribute(36, "FormButtons", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.OpenElement(37, "div");
-                __builder3.AddAttribute(38, "class", "ms-auto");
-                __builder3.OpenComponent<TelerikButton>(39);
-                __builder3.AddAttribute(40, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
+            content.AddAttribute(36, "FormButtons", (RenderFragment)((buttons) => {
+                buttons.OpenElement(37, "div");
+                buttons.AddAttribute(38, "class", "ms-auto");
+                buttons.OpenComponent<TelerikButton>(39);
+                buttons.AddAttribute(40, "Icon", "fa-duotone fa-floppy-disk fa-swap-opacity");
                 // Submit triggers form validation and, if it passes, OnValidSubmit.
-                __builder3.AddAttribute(41, "ButtonType", Telerik.Blazor.ButtonType.Submit);
-                __builder3.AddAttribute(42, "ThemeColor", "success");
-                __builder3.AddAttribute(43, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                    __builder4.AddContent(44, "Submit");
+                buttons.AddAttribute(41, "ButtonType", ButtonType.Submit);
+                buttons.AddAttribute(42, "ThemeColor", "success");
+                buttons.AddAttribute(43, "ChildContent", (RenderFragment)((text) => {
+                    text.AddContent(44, "Submit");
                 }
                 ));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(45, "\n                        ");
-                __builder3.OpenComponent<TelerikButton>(46);
-                __builder3.AddAttribute(47, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Cancel));
+                buttons.CloseComponent();
+                buttons.AddMarkupContent(45, "\n                        ");
+                buttons.OpenComponent<TelerikButton>(46);
+                buttons.AddAttribute(47, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
                 // A plain button, so Cancel closes the window without submitting or validating the
                 // form.
-                __builder3.AddAttribute(48, "ButtonType", Telerik.Blazor.ButtonType.Button);
-                __builder3.AddAttribute(49, "Icon", "fa-solid fa-square-xmark");
-                __builder3.AddAttribute(50, "ThemeColor", "error");
-                __builder3.AddAttribute(51, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                    __builder4.AddContent(52, "Cancel");
+                buttons.AddAttribute(48, "ButtonType", ButtonType.Button);
+                buttons.AddAttribute(49, "Icon", "fa-solid fa-square-xmark");
+                buttons.AddAttribute(50, "ThemeColor", "error");
+                buttons.AddAttribute(51, "ChildContent", (RenderFragment)((text) => {
+                    text.AddContent(52, "Cancel");
                 }
                 ));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
+                buttons.CloseComponent();
+                buttons.CloseElement();
             }
             ));
-            __builder2.CloseComponent();
+            content.CloseComponent();
             }
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <summary>

@@ -84,8 +84,7 @@ namespace ZenmeLin.BlazorWasm.Handlers
             {
                 // The attached value is the cost passed in by the caller, who must supply the
                 // current mint price in wei.
-                var result = await GenericTransaction(request, _ethChainConfig.ContractAddress);
-                return result;
+                return await GenericTransaction(request, _ethChainConfig.ContractAddress);
             }
             catch(Exception e)
             {
@@ -397,11 +396,11 @@ namespace ZenmeLin.BlazorWasm.Handlers
             var name = domain.EndsWith(".eth", StringComparison.OrdinalIgnoreCase) ? domain[..^4] : domain;
             // The id is the hash of the single label, not the namehash of the full name. A dotted
             // input such as "a.b" is hashed as one label.
-            var nameHash = new HexBigInteger(_ensUtil.GetLabelHash(name)).Value;
+            var labelHash = new HexBigInteger(_ensUtil.GetLabelHash(name)).Value;
 
             var request = new Reclaim
             {
-                Id = nameHash,
+                Id = labelHash,
                 Address = address
             };
 

@@ -179,8 +179,8 @@ public class WalletHandler : IWalletHandler
                     // here and a fresh challenge is signed.
                     if (string.Equals(RecoverAccount(challenge, signature), currentAccount, StringComparison.OrdinalIgnoreCase))
                     {
-                        var stateCheck = new AuthenticationInformation(true, currentAccount, challenge, signature);
-                        return new Web3Result<AuthenticationInformation>(true) { Result = stateCheck };
+                        var cachedAuthInfo = new AuthenticationInformation(true, currentAccount, challenge, signature);
+                        return new Web3Result<AuthenticationInformation>(true) { Result = cachedAuthInfo };
                     }
                 }
             }

@@ -188,7 +188,8 @@ public class DomainsTests(ApiFactory api) : AppTestContext(api)
         var app = DomainPage("vitalikfans", TestWallets.Bob);
 
         Shows(app, "There was an issue checking the availability of your domains");
-        Assert.False(app.FindAll("main button").Single(b => b.TextContent.Contains("Register bob.vitalikfans.eth")).HasAttribute("disabled"));
+        // The warning is dispatched before the card leaves its loading state, so the button is awaited.
+        app.WaitForAssertion(() => Assert.False(app.FindAll("main button").Single(b => b.TextContent.Contains("Register bob.vitalikfans.eth")).HasAttribute("disabled")), Wait);
     }
 
     [Fact]

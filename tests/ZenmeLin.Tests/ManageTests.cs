@@ -121,15 +121,21 @@ public class ManageTests(ApiFactory api) : AppTestContext(api)
 
         Open(app, "alicestudio.eth", "For Sale");
         Confirm(app);
-        app.WaitForAssertion(() => Assert.Equal("Closed", Cell(app, "alicestudio.eth", "For Sale")), Poll);
-        Assert.True(Button(app, "alicestudio.eth", "Default Price").HasAttribute("disabled"));
+        app.WaitForAssertion(() =>
+        {
+            Assert.Equal("Closed", Cell(app, "alicestudio.eth", "For Sale"));
+            Assert.True(Button(app, "alicestudio.eth", "Default Price").HasAttribute("disabled"));
+        }, Poll);
 
         Open(app, "alicestudio.eth", "For Sale");
         app.WaitForElement("#mint-price-box").Change("0.04");
         Submit(app);
 
-        app.WaitForAssertion(() => Assert.Equal("Open", Cell(app, "alicestudio.eth", "For Sale")), Poll);
-        Assert.Equal("Ξ 0.04", Cell(app, "alicestudio.eth", "Default Price"));
+        app.WaitForAssertion(() =>
+        {
+            Assert.Equal("Open", Cell(app, "alicestudio.eth", "For Sale"));
+            Assert.Equal("Ξ 0.04", Cell(app, "alicestudio.eth", "Default Price"));
+        }, Poll);
     }
 
     [Fact]

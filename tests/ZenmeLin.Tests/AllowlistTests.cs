@@ -143,6 +143,8 @@ public class AllowlistTests(ApiFactory api) : AppTestContext(api)
         Upload(app, $"address\n{Address('1')}\n{Address('2')}\n{AliceAddress.ToLowerInvariant()}\n");
         Shows(app, "of the total 3 entries parsed from your CSV file, 1 were duplicates");
         Shows(app, "1 - 3 of 3 items");
+        // The Merkle roots are checked again after the rows show, so the button is awaited.
+        app.WaitForAssertion(() => Assert.True(Enabled(Button(app, "Submit Whitelist."))), Wait);
 
         Button(app, "Submit Whitelist.").Click();
         app.WaitForAssertion(() => Modal(app, "Upload Whitelist"), Wait);
